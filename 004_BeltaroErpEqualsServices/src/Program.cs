@@ -20,7 +20,23 @@ public static class Program
 {
     public async static Task Main(string[] args)
     {
-        var host = Host.CreateDefaultBuilder(args)
+        var host = CreateHostBuilder(args).Build();
+
+        // Dapper reads this global flag when it maps query columns, so it must be set before any
+        // query runs; hosted workers only start inside RunAsync. With it on, a column such as
+        // data_envio fills a property named DataEnvio; without it such columns stay at default
+        // values.
+        DefaultTypeMap.MatchNamesWithUnderscores = true;
+        await host.RunAsync();
+
+    }
+
+    /// <summary>
+    /// The host with every registration of the program, also built by the tests.
+    /// </summary>
+    public static IHostBuilder CreateHostBuilder(string[] args)
+    {
+        return Host.CreateDefaultBuilder(args)
             .UseWindowsService(options =>
             {
                 // Only used when running under the Service Control Manager; run from a console,
@@ -33,7 +49,7 @@ public static class Program
                 // reconciliation API, so they take short-lived clients from a shared handler pool.
                 services.AddHttpClient();
 
-                // Every service, repository and handler is a singleton, shared by all six workers,
+                // Every service, repository and handler is a singleton, shared by all seven workers,
                 // which run at the same time, so none of them may keep per-call state in fields.
                 services.AddSingleton<IUtilService, UtilService>();
                 services.AddSingleton<ICabecalhoService, CabecalhoService>();
@@ -61,21 +77,13 @@ public static class Program
                 // side by side with no ordering between them.
                 services.AddHostedService<ExtratorVendasWorker>();
                 services.AddHostedService<EnvioEqualsWorker>();
+                services.AddHostedService<ReportHeadWorker>();
                 services.AddHostedService<ReportDownloadWorker>();
                 services.AddHostedService<ReportStatusWorker>();
                 services.AddHostedService<ExtratorPixPagarMeWorker>();
                 services.AddHostedService<EnvioPixPagarMeWorker>();
 
-            })
-            .Build();
-
-        // Dapper reads this global flag when it maps query columns, so it must be set before any
-        // query runs; hosted workers only start inside RunAsync. With it on, a column such as
-        // data_envio fills a property named DataEnvio; without it such columns stay at default
-        // values.
-        DefaultTypeMap.MatchNamesWithUnderscores = true;
-        await host.RunAsync();
-
+            });
     }
 
 }

@@ -31,6 +31,15 @@ namespace Beltaro.Erp.Equals.Workers
         {
             if (executaEquals)
             {
+                // The version row is recorded once per start, before the first cycle.
+                try
+                {
+                    await _extratorVendasService.GravarLogVersao();
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Falha ao gravar o log da versão: {Error}", ex?.Message ?? ex?.InnerException?.ToString() ?? "Exception vazia");
+                }
                 while (!stoppingToken.IsCancellationRequested)
                 {
                     // Set before the try so the finally always pairs it with Semaforo(false), even

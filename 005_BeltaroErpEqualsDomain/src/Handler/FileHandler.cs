@@ -13,9 +13,9 @@ namespace Beltaro.Erp.Equals.Domain.Handler
 		{
 			var lista = new List<string>();
 
-			if (Directory.Exists(path))
+			if (Directory.Exists(Local(path)))
 			{
-				lista = Directory.GetFiles(path, searchPattern, searchOption).ToList();
+				lista = Directory.GetFiles(Local(path), searchPattern, searchOption).ToList();
 			}
 
 			return lista;
@@ -25,16 +25,16 @@ namespace Beltaro.Erp.Equals.Domain.Handler
 		{
 			ValidateDirectory(destinationPath);
 			// Overwrites any file already at the destination.
-			File.Move(sourcePath, destinationPath, true);
+			File.Move(Local(sourcePath), Local(destinationPath), true);
 		}
 
-		public bool Exists(string path) => File.Exists(path);
+		public bool Exists(string path) => File.Exists(Local(path));
 
-		public DateTime GetLastWriteTime(string path) => File.GetLastWriteTime(path);
+		public DateTime GetLastWriteTime(string path) => File.GetLastWriteTime(Local(path));
 
 		public LxFileInfo GetFileInfo(string path)
 		{
-			var fileInfo = new FileInfo(path);
+			var fileInfo = new FileInfo(Local(path));
 
 			return new LxFileInfo
 			{
@@ -48,23 +48,23 @@ namespace Beltaro.Erp.Equals.Domain.Handler
 		public void WriteAllText(string path, string contents)
 		{
 			ValidateDirectory(path);
-			File.WriteAllText(path, contents);
+			File.WriteAllText(Local(path), contents);
 		}
 
 		/// <summary>
 		/// Unlike WriteAllText, this does not create the parent folder first.
 		/// </summary>
-		public async Task WriteAllTextAsync(string path, string contents, CancellationToken cancellationToken = default) => await File.WriteAllTextAsync(path, contents, cancellationToken);
+		public async Task WriteAllTextAsync(string path, string contents, CancellationToken cancellationToken = default) => await File.WriteAllTextAsync(Local(path), contents, cancellationToken);
 
 		public void Delete(string path)
 		{
-			if (File.Exists(path))
-				File.Delete(path);
+			if (File.Exists(Local(path)))
+				File.Delete(Local(path));
 		}
 
-		public string ReadAllText(string path) => File.ReadAllText(path);
+		public string ReadAllText(string path) => File.ReadAllText(Local(path));
 
-		public async Task<string> ReadAllTextAsync(string path, CancellationToken cancellationToken = default) => await File.ReadAllTextAsync(path, cancellationToken);
+		public async Task<string> ReadAllTextAsync(string path, CancellationToken cancellationToken = default) => await File.ReadAllTextAsync(Local(path), cancellationToken);
 
 		/// <summary>
 		/// Creates the parent folder of a file path, cut at the last backslash; a path without a
@@ -72,9 +72,15 @@ namespace Beltaro.Erp.Equals.Domain.Handler
 		/// </summary>
 		private static void ValidateDirectory(string path)
 		{
-			var directory = path[..path.LastIndexOf('\\')];
+			var directory = Local(path[..path.LastIndexOf('\\')]);
 			if (!Directory.Exists(directory))
 				Directory.CreateDirectory(directory);
 		}
+
+		/// <summary>
+		/// The services build paths with backslashes; they become the platform's separator here, the
+		/// one place paths reach the file system (no change on Windows).
+		/// </summary>
+		private static string Local(string path) => path.Replace('\\', Path.DirectorySeparatorChar);
 	}
 }

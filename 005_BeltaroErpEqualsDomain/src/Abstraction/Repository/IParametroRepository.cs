@@ -1,0 +1,9 @@
+namespace Beltaro.Erp.Equals.Domain.Abstraction.Repository
+{
+    public interface IParametroRepository
+    {
+        Task<string> GetDataIniEquals();
+        Task<string> GetIdRelatorioFinanceiro();
+        Task<string> GetIdRelatorioVendas();
+    }
+}

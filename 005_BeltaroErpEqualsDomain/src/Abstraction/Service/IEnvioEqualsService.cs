@@ -1,0 +1,9 @@
+namespace Beltaro.Erp.Equals.Domain.Abstraction.Service
+{
+    public interface IEnvioEqualsService
+    {
+        Task ExpurgarExtracoesEfetuadas();
+        Task EnviarExtracoesEquals();
+        Task GravarEventoEnvio();
+    }
+}

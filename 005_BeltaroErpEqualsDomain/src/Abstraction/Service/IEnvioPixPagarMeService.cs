@@ -1,0 +1,8 @@
+namespace Beltaro.Erp.Equals.Domain.Abstraction.Service
+{
+    public interface IEnvioPixPagarMeService
+    {
+        Task EnviarPix();
+        Task ExtrairPix();
+    }
+}
