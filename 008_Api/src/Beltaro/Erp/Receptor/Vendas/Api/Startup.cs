@@ -57,10 +57,7 @@ public class Startup : BeltaroStartupBase
                 s
                     .AddAuthorizationCore()
                     .AddQueryType<Query>()
-                    .SetRequestOptions(_ => new HotChocolate.Execution.Options.RequestExecutorOptions
-                    {
-                        ExecutionTimeout = TimeSpan.FromMinutes(7)
-                    });
+                    .ModifyRequestOptions(o => o.ExecutionTimeout = TimeSpan.FromMinutes(7));
             })
             .AddAuthenticationProvider(Configuration, provider =>
             {
@@ -73,6 +70,7 @@ public class Startup : BeltaroStartupBase
 
         services.AddScoped<IRequestData, RequestData>();
         services.AddScoped<IDataAccess, DataAccess>();
+        services.AddScoped<Infrastructure.Abstraction.IReceptorVendasEquals, ReceptorVendasEqualsDataAccess>();
         base.ConfigureServices(services);
     }
 }

@@ -2,7 +2,7 @@ using Beltaro.Engine.Infrastructure.Abstraction;
 using Beltaro.Erp.Receptor.Vendas.Entity;
 using Beltaro.Erp.Receptor.Vendas.Infrastructure.Abstraction;
 using HotChocolate;
-using HotChocolate.AspNetCore.Authorization;
+using HotChocolate.Authorization;
 using HotChocolate.Data;
 using HotChocolate.Types;
 using Microsoft.Extensions.Configuration;
