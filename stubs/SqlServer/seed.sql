@@ -44,7 +44,7 @@ INSERT INTO parametros (parametro, valor_atual, desc_parametro) VALUES
     ('EQUALS_ID_RELATORIO_VEN', '12', 'Id do relatorio de vendas Equals'),
     ('EQUALS_ID_RELATORIO_FIN', '13', 'Id do relatorio financeiro Equals');
 
--- Report requests: one waiting for the API to ask Equals (no ID_GERACAO yet), one already generated.
+-- Report requests: one waiting for the API to ask Equals (no ID_GERACAO yet), one already downloaded.
 INSERT INTO ctb_controle_relatorio_equals (id_relatorio, data_ini, data_fim, id_geracao, status_geracao, quantidade_paginas, data_criacao) VALUES
     (12, CURRENT_DATE - 1, CURRENT_DATE - 1, NULL, 1, 0, LOCALTIMESTAMP),
-    (12, CURRENT_DATE - 2, CURRENT_DATE - 2, 7001, 3, 1, LOCALTIMESTAMP - interval '1 day');
+    (12, CURRENT_DATE - 2, CURRENT_DATE - 2, 7001, 7, 1, LOCALTIMESTAMP - interval '1 day');
