@@ -20,7 +20,10 @@ stubs/SqlServer/start BELTARO BELTARO_SVC_TESTS BELTARO_SVC_COMPAT BELTARO_API_T
 stubs/EqualsApi/start >/dev/null || exit 1
 
 status=0
-dotnet test tests/Beltaro.Erp.Equals.Services.Tests --no-build -nologo || status=1
+# The Services tests run with the clock held at 06:00 of today, the HoraGeracaoCabecalho of appsettings.json
+# (monotonic clock and timed waits left real, so the test host's waits keep their length).
+FAKETIME_DONT_FAKE_MONOTONIC=1 FAKETIME_FORCE_MONOTONIC_FIX=0 faketime -f "@$(date +%F) 06:00:00" \
+  dotnet test tests/Beltaro.Erp.Equals.Services.Tests --no-build -nologo || status=1
 dotnet test tests/Beltaro.Erp.Receptor.Vendas.Api.Tests --no-build -nologo || status=1
 xvfb-run -a dotnet test tests/Installers.Tests --no-build -nologo || status=1
 exit $status

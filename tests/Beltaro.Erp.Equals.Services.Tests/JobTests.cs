@@ -83,7 +83,7 @@ public class JobTests(ServicesFixture fx)
         await Header("T00002", dia, enviado: true);
         await Header("T00001", incompleto, enviado: true);
         await Header("T00002", incompleto, enviado: false);
-        using var host = fx.Host("--AppSettings:HoraGeracaoCabecalho=" + DateTime.Now.Hour);
+        using var host = fx.Host();
 
         await Run<ReportHeadWorker>(host, async () => await One<long>("SELECT COUNT(*) FROM CTB_CONTROLE_RELATORIO_EQUALS") == 2);
         await host.Services.GetRequiredService<IReportService>().CreateHeads();

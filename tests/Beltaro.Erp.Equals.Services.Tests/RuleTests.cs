@@ -177,7 +177,7 @@ public class RuleTests(ServicesFixture fx)
         await fx.Reset(compat);
         var dia = Today.AddDays(-2);
         await Card("T00001", 1, dia, 10m, "71", catalog: compat);
-        using var host = fx.HostOn(compat, null, "--AppSettings:HoraGeracaoCabecalho=" + DateTime.Now.Hour);
+        using var host = fx.HostOn(compat, null);
         var relatorios = host.Services.GetRequiredService<IReportService>();
 
         await host.Services.GetRequiredService<IExtratorVendasService>().ExecutarExtracaoAtrasada();

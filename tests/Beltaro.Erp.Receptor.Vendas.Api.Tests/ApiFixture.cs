@@ -23,11 +23,13 @@ public sealed class ApiFixture : IAsyncLifetime
     readonly StringBuilder log = new();
     Process? app;
 
-    public static object?[] Row(string sql)
+    public static object?[] Row(string sql, params object[] values)
     {
         using var connection = new SqlConnection(Db);
         connection.Open();
-        using var reader = new SqlCommand(sql, connection).ExecuteReader();
+        var command = new SqlCommand(sql, connection);
+        for (var i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+        using var reader = command.ExecuteReader();
         var row = new object?[reader.FieldCount];
         if (reader.Read()) reader.GetValues(row!);
         return row;

@@ -19,7 +19,7 @@ public class ApiJobTests(ApiFixture api) : IClassFixture<ApiFixture>
 
     async Task<JsonNode> RequestReport(long idControle)
     {
-        ApiFixture.Row($"INSERT INTO CTB_CONTROLE_RELATORIO_EQUALS (ID_CONTROLE_RELATORIO, ID_RELATORIO, DATA_INI, DATA_FIM, STATUS_GERACAO) VALUES ({idControle}, 12, '2025-01-01', '2025-01-31', 0)");
+        ApiFixture.Row("INSERT INTO CTB_CONTROLE_RELATORIO_EQUALS (ID_CONTROLE_RELATORIO, ID_RELATORIO, DATA_INI, DATA_FIM, STATUS_GERACAO) VALUES (@p0, 12, '2025-01-01', '2025-01-31', 0)", idControle);
         var r = await api.Http.PostAsJsonAsync("api/RelatorioEquals", new { idControle, idRelatorio = 12, dataIni = 20250101, dataFim = 20250131, filtroEstabelecimentos = new[] { "0001", "0002" } });
         Assert.Equal(HttpStatusCode.OK, r.StatusCode);
         return await Json(r);
@@ -60,7 +60,7 @@ public class ApiJobTests(ApiFixture api) : IClassFixture<ApiFixture>
     public async Task GraphQl_pages_and_filters_the_downloaded_rows_for_the_token_only()
     {
         foreach (var (nsr, estab) in new[] { (1, "A"), (2, "B"), (3, "A"), (4, "A") })
-            ApiFixture.Row($"INSERT INTO CTB_CONTROLE_RELATORIO_EQUALS_DOWNLOAD (ID_CONTROLE_RELATORIO, NSR, ESTABELECIMENTOERP, VLBRUTO) VALUES (60003, {nsr}, '{estab}', 9.9)");
+            ApiFixture.Row("INSERT INTO CTB_CONTROLE_RELATORIO_EQUALS_DOWNLOAD (ID_CONTROLE_RELATORIO, NSR, ESTABELECIMENTOERP, VLBRUTO) VALUES (60003, @p0, @p1, 9.9)", nsr, estab);
         var query = JsonContent.Create(new { query = "{ receptorVendasEquals(skip: 1, take: 1, where: { id_CONTROLE_RELATORIO: 60003, estabelecimentoerp: \"A\" }) { items { nsr vlbruto } pageInfo { hasNextPage } } }" });
         var request = new HttpRequestMessage(HttpMethod.Post, "graphql") { Content = query };
         request.Headers.Authorization = new("Bearer", ApiFixture.Token);
