@@ -111,14 +111,19 @@ namespace CustomFormInstaller
                     // Installation runs on a thread-pool thread so the UI thread stays free to
                     // paint the status bar while it waits. The form closes only when the install
                     // reports success; otherwise it stays open with the settings already saved.
-                    result = await Task.Run(() =>
+                    try
                     {
-                        // The account and password are empty unless the service-account dialog
-                        // returned a valid user.
-                        return result = Sevices.ServiceInstallerHelper.InstallService("BeltaroErpEqualsServices", _appServicePah, _userService, _pwService);
-                    });
-
-                    _statusBar.Close();
+                        result = await Task.Run(() =>
+                        {
+                            // The account and password are empty unless the service-account dialog
+                            // returned a valid user.
+                            return result = Sevices.ServiceInstallerHelper.InstallService("BeltaroErpEqualsServices", _appServicePah, _userService, _pwService);
+                        });
+                    }
+                    finally
+                    {
+                        _statusBar.Close();
+                    }
 
                     if (result)
                     {
@@ -130,8 +135,8 @@ namespace CustomFormInstaller
             catch (Exception ex)
             {
 
+                // Shown only: a rethrow from this async void handler would end the application.
                 MessageBox.Show("Ocorreu um erro: " + ex.Message, "Erro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                throw;
             }
         }
 
@@ -145,7 +150,7 @@ namespace CustomFormInstaller
 
         private void checkBox2_CheckedChanged(object sender, EventArgs e)
         {
-            Forms.ConfigUserServiceForm configUserServiceForm = new Forms.ConfigUserServiceForm();
+            using Forms.ConfigUserServiceForm configUserServiceForm = new Forms.ConfigUserServiceForm();
             if (checkUserService.Checked)
             {
                 // Passing this form as owner keeps the modal dialog in front of it; the form is
@@ -167,11 +172,8 @@ namespace CustomFormInstaller
             }
             else
             {
-                configUserServiceForm.FormClosing += (object closingSender, FormClosingEventArgs closingArgs) =>
-                {
-                    this._userService = string.Empty;
-                    this._pwService = string.Empty;
-                };
+                this._userService = string.Empty;
+                this._pwService = string.Empty;
             }
         }
 
@@ -682,10 +684,10 @@ namespace CustomFormInstaller
                 Model.AppSettings appSetings = configJson.AppSettings;
 
 
-                string token = appSetings.Token ?? string.Empty;
+                string token = appSetings?.Token ?? string.Empty;
                 // This removes the prefix added on save, so the box shows only the bare token.
                 txtToken.Text = token.Replace("Basic ", "");
-                txtPagarMe.Text = appSetings.TokenPagarme ?? string.Empty;
+                txtPagarMe.Text = appSetings?.TokenPagarme ?? string.Empty;
 
 
                 if (configJson.ConnectionStrings != null && configJson.ConnectionStrings.MSSQLConnection != null)

@@ -23,7 +23,7 @@ namespace CustomFormInstaller
 
             configForm.Owner = form;
 
-            Application.Run(new ConfigInstallForm());
+            Application.Run(configForm);
         }
     }
 }

@@ -139,8 +139,15 @@ namespace CustomInstallWizard
                     status.Show();
                     // The install runs on a pool thread so the status form stays responsive. The
                     // wizard closes only if the install reports success.
-                    bool result2 = await Task.Run(() => ServiceInstallerHelper.InstallService("BeltaroErpReceptorApiService", this._appServicePah, this._userService, this._pwService));
-                    status.Close();
+                    bool result2;
+                    try
+                    {
+                        result2 = await Task.Run(() => ServiceInstallerHelper.InstallService("BeltaroErpReceptorApiService", this._appServicePah, this._userService, this._pwService));
+                    }
+                    finally
+                    {
+                        status.Close();
+                    }
 
                     if (result2)
                     {
@@ -150,8 +157,8 @@ namespace CustomInstallWizard
             }
             catch (Exception ex)
             {
+                // Shown only: a rethrow from this async void handler would end the application.
                 MessageBox.Show($"Ocorreu um erro: {ex.Message}", "Erro", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                throw;
             }
         }
 
@@ -162,7 +169,7 @@ namespace CustomInstallWizard
         /// <param name="e"></param>
         private void checkBox2_CheckedChanged(object sender, EventArgs e)
         {
-            var userServiceForm = new ConfigUserServiceForm();
+            using var userServiceForm = new ConfigUserServiceForm();
 
             if (this.checkUserService.Checked)
             {
@@ -182,11 +189,8 @@ namespace CustomInstallWizard
             }
             else
             {
-                userServiceForm.FormClosing += (o, me) =>
-                {
-                    this._userService = string.Empty;
-                    this._pwService = string.Empty;
-                };
+                this._userService = string.Empty;
+                this._pwService = string.Empty;
             }
         }
 
@@ -490,12 +494,12 @@ namespace CustomInstallWizard
                 var config = appSetting.GetAppConfigurations() ?? new AppConfigurations();
 
                 var appSettings = config.AppSettings;
-                this.txtProvider.Text = appSettings.CURRENT_PROVIDER.ToString();
+                this.txtProvider.Text = appSettings?.CURRENT_PROVIDER;
 
                 // Takes the first non-null of the five stored tokens. The "Basic " prefix is
                 // stripped so the field shows the same bare value that saving will prefix again,
                 // e.g. "Basic abc" shows as "abc".
-                string token = appSettings.TokenSolicitarRelatorio ?? appSettings.TokenDownloadRelatorio ?? appSettings.TokenStatusRelatorio ?? appSettings.TokenExcluirRelatorio ?? appSettings.TokenSolicitarRelatorioNovo ?? string.Empty;
+                string token = appSettings?.TokenSolicitarRelatorio ?? appSettings?.TokenDownloadRelatorio ?? appSettings?.TokenStatusRelatorio ?? appSettings?.TokenExcluirRelatorio ?? appSettings?.TokenSolicitarRelatorioNovo ?? string.Empty;
 
                 this.txtToken.Text = token.Replace("Basic ", "");
 
@@ -504,7 +508,7 @@ namespace CustomInstallWizard
                     string connectionString = string.Empty;
 
                     // Any provider other than DEV selects the PRD string.
-                    if (config.AppSettings.CURRENT_PROVIDER == "DEV")
+                    if (config.AppSettings?.CURRENT_PROVIDER == "DEV")
                     {
                         connectionString = config.ConectionStrings.DEV_DATABASE;
                     }

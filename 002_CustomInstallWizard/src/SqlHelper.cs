@@ -18,11 +18,18 @@ namespace CustomInstallWizard
         {
             get
             {
-                // Reading this opens the connection and leaves it open. A failed Open throws
-                // instead of returning false.
-                if (this.sqlConnection.State == System.Data.ConnectionState.Closed)
+                // Reading this opens the connection and leaves it open. A failed Open returns
+                // false.
+                try
                 {
-                    this.sqlConnection.Open();
+                    if (this.sqlConnection.State == System.Data.ConnectionState.Closed)
+                    {
+                        this.sqlConnection.Open();
+                    }
+                }
+                catch (System.Exception)
+                {
+                    return false;
                 }
 
                 return true;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Beltaro.Erp.Equals.Domain.Util;
 using Newtonsoft.Json.Linq;
@@ -83,6 +84,77 @@ namespace Installers.Tests
             Assert.Equal("https://app.equals.com.br/api/v2/estabelecimentos", saved.AppSettings.EndPointGetEstabelecimentos);
         }
 
+        /// <summary>The program's UI thread: what escapes a posted callback (an async void handler) is kept.</summary>
+        private sealed class UiThread : SynchronizationContext
+        {
+            private readonly WindowsFormsSynchronizationContext _ui = new WindowsFormsSynchronizationContext();
+            public Exception Unhandled;
+
+            public override void Post(SendOrPostCallback d, object state) =>
+                _ui.Post(s => { try { d(s); } catch (Exception e) { Unhandled = e; } }, state);
+        }
+
+        /// <summary>
+        /// The service steps fail here (Mono's ServiceController has no services): each installer reports the
+        /// failure, closes its status window and keeps running.
+        /// </summary>
+        [Fact]
+        public void AFailedServiceInstallIsReportedAndClosesTheStatusWindow()
+        {
+            void Install(Form form)
+            {
+                var ui = new UiThread();
+                var previous = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(ui);
+                try
+                {
+                    form.Show();
+                    Salvar(form);
+                    for (var i = 0; i < 400 && (_boxes.Shown.Count < 2 || Open("MessageBoxForm")); i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(25);
+                    }
+                    Application.DoEvents();
+                    Application.DoEvents();
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(previous);
+                }
+
+                Assert.Equal(new[] { "Erro ao instalar o serviço. Mensagem: The method or operation is not implemented.",
+                    "Ocorreu um erro: The method or operation is not implemented." }, _boxes.Shown);
+                Assert.Null(ui.Unhandled);
+                Assert.False(Open("ConfigStatusBar"));
+                _boxes.Shown.Clear();
+            }
+
+            File.WriteAllText(_file, new JObject
+            {
+                ["AppSettings"] = new JObject { ["Token"] = "Basic tk", ["DiasMaximosIntegracao"] = 30, ["MilisengundosEspera"] = 1000 },
+                ["ConnectionStrings"] = new JObject { ["MSSQLConnection"] = CryptoHelper.EncryptString(Conn("BELTARO")) },
+            }.ToString());
+            using (var form = new Form001.ConfigInstallForm(_file, null, "1.0", "servico.exe") { IsInstall = true })
+                Install(form);
+
+            File.WriteAllText(_file, new JObject
+            {
+                ["Urls"] = "http://127.0.0.1:45080",
+                ["AppSettings"] = new JObject { ["CURRENT_PROVIDER"] = "DEV", ["TokenSolicitarRelatorio"] = "Basic tk" },
+                ["ConectionStrings"] = new JObject { ["DEV_DATABASE"] = Conn("BELTARO") },
+            }.ToString());
+            using (var form = new Wizard002.ConfigInstallForm(_file, null, "1.0", "servico.exe") { IsInstall = true })
+                Install(form);
+        }
+
+        private static bool Open(string form)
+        {
+            foreach (Form f in Application.OpenForms)
+                if (f.GetType().Name == form) return true;
+            return false;
+        }
+
         [Fact]
         public void FormInstallerRefusesToSaveWhenTheDatabaseCannotBeReached()
         {
@@ -105,6 +177,7 @@ namespace Installers.Tests
                 Database = new Wizard002.Model.DatabaseConfig { ConnectionString = Conn("NO_SUCH_DB") },
             };
             Assert.False(new Wizard002.AppSetting(_file).SaveAppConfigurations(config, true));
+            Assert.False(new Wizard002.SqlHelper(Conn("NO_SUCH_DB")).IsConnection);
 
             Assert.False(File.Exists(_file));
             Assert.StartsWith("Credencias de conexão inválidas!", _boxes.Shown[0]);

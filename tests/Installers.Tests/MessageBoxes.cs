@@ -16,22 +16,45 @@ namespace Installers.Tests
     public sealed class MessageBoxes : IDisposable
     {
         public List<string> Shown { get; } = new List<string>();
+        private readonly HashSet<Form> _answered = new HashSet<Form>();
+        private readonly System.Threading.Timer _timer;
 
-        public MessageBoxes() => Application.Idle += Close;
+        public MessageBoxes()
+        {
+            Application.Idle += Close;
+            // A box opened while Application.DoEvents runs (after an awaited install) gets no Idle
+            // event: this timer closes it from its own thread.
+            _timer = new System.Threading.Timer(_ => Close(null, EventArgs.Empty), null, 250, 250);
+        }
 
         private void Close(object sender, EventArgs e)
         {
             var boxes = new List<Form>();
-            foreach (Form f in Application.OpenForms)
-                if (f.GetType().Name == "MessageBoxForm") boxes.Add(f);
-            foreach (var f in boxes)
+            lock (Shown)
             {
-                var text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f);
-                Shown.Add((string)text ?? f.Text);
-                f.Close();
+                try
+                {
+                    foreach (Form f in Application.OpenForms)
+                        if (f.GetType().Name == "MessageBoxForm" && _answered.Add(f))
+                        {
+                            var text = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f);
+                            Shown.Add((string)text ?? f.Text);
+                            boxes.Add(f);
+                        }
+                }
+                catch (InvalidOperationException)
+                {
+                    // The open forms changed while they were read: the next call reads them again.
+                }
             }
+            foreach (var f in boxes)
+                if (f.InvokeRequired) f.BeginInvoke((Action)f.Close); else f.Close();
         }
 
-        public void Dispose() => Application.Idle -= Close;
+        public void Dispose()
+        {
+            Application.Idle -= Close;
+            _timer.Dispose();
+        }
     }
 }

@@ -44,8 +44,9 @@ namespace CustomFormInstaller.Sevices
                 using (var sc = new ServiceController(nomeServico))
                 {
                     sc.Start();
-                    // There is no timeout here, so this blocks until the service reports Running.
-                    sc.WaitForStatus(ServiceControllerStatus.Running);
+                    // A service that fails or stops while starting never reports Running: after 30
+                    // seconds the wait throws a TimeoutException, which the catch below reports.
+                    sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                 }
 
                 return true;
@@ -161,6 +162,12 @@ namespace CustomFormInstaller.Sevices
                     }
                 }
 
+                // sc stop only asks the service to stop; the delete waits until it has stopped.
+                using (var sc = new ServiceController(nomeServico))
+                {
+                    sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                }
+
                 // Desinstalar o serviço
                 string deleteCommand = $"delete {QuoteArgument(nomeServico)}";
 
@@ -181,6 +188,13 @@ namespace CustomFormInstaller.Sevices
                             MessageBoxButtons.OK,
                             MessageBoxIcon.Error
                         );
+                    }
+
+                    // sc delete only marks the service for deletion; it is removed once its last
+                    // handle is closed, so the check waits for that before reporting it.
+                    for (int i = 0; i < 30 && ServiceExists(nomeServico); i++)
+                    {
+                        System.Threading.Thread.Sleep(1000);
                     }
 
                     // Reconfere se o serviço foi realmente removido

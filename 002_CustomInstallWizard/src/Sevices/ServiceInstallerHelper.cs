@@ -54,9 +54,9 @@ namespace CustomInstallWizard.Sevices
                 using (ServiceController serviceController = new ServiceController(nomeServico))
                 {
                     serviceController.Start();
-                    // There is no timeout, so this waits as long as the service takes to reach
-                    // Running.
-                    serviceController.WaitForStatus(ServiceControllerStatus.Running);
+                    // A service that fails or stops while starting never reaches Running: after 30
+                    // seconds the wait throws a TimeoutException, which the catch below reports.
+                    serviceController.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
                     return true;
                 }
             }
@@ -143,7 +143,7 @@ namespace CustomInstallWizard.Sevices
 
                 // Primeiro, parar o serviço
                 string stopCommand = $"stop \"{nomeServico}\"";
-                Process stopProcess = new Process();
+                using Process stopProcess = new Process();
                 stopProcess.StartInfo.FileName = "sc.exe";
                 stopProcess.StartInfo.Arguments = stopCommand;
                 stopProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -157,9 +157,15 @@ namespace CustomInstallWizard.Sevices
                     return;
                 }
 
+                // sc stop only asks the service to stop; the delete waits until it has stopped.
+                using (ServiceController serviceController = new ServiceController(nomeServico))
+                {
+                    serviceController.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                }
+
                 // Depois, remover o serviço
                 string deleteCommand = $"delete \"{nomeServico}\"";
-                Process deleteProcess = new Process();
+                using Process deleteProcess = new Process();
                 deleteProcess.StartInfo.FileName = "sc.exe";
                 deleteProcess.StartInfo.Arguments = deleteCommand;
                 deleteProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -171,6 +177,13 @@ namespace CustomInstallWizard.Sevices
                 if (deleteProcess.ExitCode != 0)
                 {
                     MessageBox.Show($"Erro ao desinstalar o serviço. Código de saída: {deleteProcess.ExitCode}", "Erro", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+
+                // sc delete only marks the service for deletion; it is removed once its last
+                // handle is closed, so the check waits for that before reporting it.
+                for (int i = 0; i < 30 && ServiceExists(nomeServico); i++)
+                {
+                    System.Threading.Thread.Sleep(1000);
                 }
 
                 // Verificar se o serviço ainda existe
