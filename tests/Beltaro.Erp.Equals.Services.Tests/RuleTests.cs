@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Text.Json;
+using Beltaro.Erp.Equals.Domain.Abstraction.Repository;
 using Beltaro.Erp.Equals.Domain.Abstraction.Service;
 using Beltaro.Erp.Equals.Entity.Model;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,9 +20,51 @@ public class RuleTests(ServicesFixture fx)
     private sealed class Captura : IRestDataService
     {
         public readonly List<string> Posts = new();
-        public Task<string> Post(string url, string json) { Posts.Add(json); return Task.FromResult("{\"recebidas\":0}"); }
+        /// <summary>Posts (1-based) that fail as the network or Equals would, before they are kept.</summary>
+        public readonly HashSet<int> Falhas = new();
+        private int _chamadas;
+        public Task<string> Post(string url, string json)
+        {
+            if (Falhas.Contains(++_chamadas)) throw new HttpRequestException("falha de rede");
+            Posts.Add(json);
+            return Task.FromResult("{\"recebidas\":0}");
+        }
         public Task<string> PostPagarme(string url, string json) { Posts.Add(json); return Task.FromResult("{\"id\":\"or_1\",\"status\":\"pending\"}"); }
         public Task<string> Get(string url) => throw new NotSupportedException();
+    }
+
+    /// <summary>The header procedure failing as on a database error.</summary>
+    private sealed class ProcedimentoComErro : IStoredProcedureRepository
+    {
+        public Task<long> LxGerarCartoesEquals(string codFilial, DateTime dataInicial, DateTime dataFinal) => throw new InvalidOperationException("erro no banco");
+        public Task<List<ExtratorVendaEO>> LxConsultaCartoesEqualsJson(long idCabecalho, int pagina, int registros) => throw new InvalidOperationException("erro no banco");
+    }
+
+    [Fact]
+    public async Task Extraction_whose_header_fails_writes_no_file_and_no_header()
+    {
+        await fx.Reset();
+        await Card("T00001", 1, Today, 10m, "1");
+        using var host = fx.HostOn(Catalog, s => s.AddSingleton<IStoredProcedureRepository>(new ProcedimentoComErro()));
+
+        await host.Services.GetRequiredService<IExtratorVendasService>().ExecutarExtracao();
+
+        Assert.Empty(Directory.GetFiles(fx.Saida, "*.json", SearchOption.AllDirectories));
+        Assert.Equal(0L, await One<long>("SELECT COUNT(*) FROM CTB_CHEQUE_CARTAO_ENVIADO_CABECALHO"));
+        Assert.Contains("erro no banco", await One<string>("SELECT ERRO FROM CTB_CHEQUE_CARTAO_EQUALS_LOG WHERE ERRO LIKE 'Falha ao gerar a extração de cabeçalho%'"));
+    }
+
+    [Fact]
+    public async Task Report_rows_imported_at_the_same_time_are_all_loaded()
+    {
+        await fx.Reset();
+        using var host = fx.Host();
+        var repositorio = host.Services.GetRequiredService<ICtbControleRelatorioEqualsDownloadRepository>();
+
+        await Task.WhenAll(Enumerable.Range(1, 6).Select(controle => Task.Run(() => repositorio.InsertManyTempTable(
+            Enumerable.Range(1, 20).Select(nsr => new Registro { ID_CONTROLE_RELATORIO = controle, NSR = nsr, ESTABELECIMENTOERP = "L00001" }).ToList()))));
+
+        Assert.Equal(120L, await One<long>("SELECT COUNT(*) FROM CTB_CONTROLE_RELATORIO_EQUALS_DOWNLOAD"));
     }
 
     [Fact]
@@ -57,7 +100,7 @@ public class RuleTests(ServicesFixture fx)
             new { cabecalho, data = Today.ToString("yyyyMMdd") });
         var pix = new string('7', 33);
         fx.WriteJson("T00001", Today, Venda("1", "12-34 A5"), Venda("2", " "), Venda("3", "E" + pix, "XX"), Venda("4", "999", "XX"),
-            Venda("5", "5"), Venda("6", "6", bandeira: ""));
+            Venda("5", "5"), Venda("6", "6", bandeira: ""), Venda("PIX-7", "E" + pix, "XX"));
         var captura = new Captura();
         using var host = fx.HostOn(Catalog, s => s.AddSingleton<IRestDataService>(captura), "--AppSettings:TransacoesRequestEquals=2");
 
@@ -69,8 +112,33 @@ public class RuleTests(ServicesFixture fx)
         Assert.Equal(("12345", "0000000000"), (vendas["1"].Nsu, vendas["2"].Nsu));
         Assert.Equal(("PI", "E2E-PEDIDO", pix[..20]), (vendas["3"].IdFormaPagamento, vendas["3"].NumeroPedido, vendas["3"].Nsu));
         Assert.Equal(("XX", null), (vendas["4"].IdFormaPagamento, vendas["4"].NumeroPedido));
-        Assert.False(vendas.ContainsKey("6"));
+        Assert.False(vendas.ContainsKey("6") || vendas.ContainsKey("PIX-7"));
         Assert.Equal(1L, await One<long>("SELECT COUNT(*) FROM CTB_CHEQUE_CARTAO_EQUALS_LOG WHERE ID_CARTAO = 6 AND ERRO LIKE 'Falha ao extrair o cartão%'"));
+        Assert.Equal(1L, await One<long>("SELECT COUNT(*) FROM CTB_CHEQUE_CARTAO_EQUALS_LOG WHERE ID_CARTAO IS NULL AND ERRO LIKE 'Falha ao extrair o cartão%'"));
+        Assert.True(await One<bool>("SELECT EXTRAIDOEQUALS FROM CTB_CHEQUE_CARTAO_ENVIADO_CABECALHO WHERE ID_CABECALHO = @cabecalho", new { cabecalho }));
+    }
+
+    [Fact]
+    public async Task Send_counts_only_posted_pages_and_sends_a_header_with_a_failed_page_again()
+    {
+        await fx.Reset();
+        var cabecalho = await Header("T00001", Today, enviado: false);
+        fx.WriteJson("T00001", Today, Venda("1", "1"), Venda("2", "2"), Venda("3", "3"));
+        var captura = new Captura { Falhas = { 1 } };
+        using var host = fx.HostOn(Catalog, s => s.AddSingleton<IRestDataService>(captura), "--AppSettings:TransacoesRequestEquals=2");
+        var envio = host.Services.GetRequiredService<IEnvioEqualsService>();
+        const string Cabecalho = "SELECT EXTRAIDOEQUALS, QTDE_TOTAL, VALOR_TOTAL FROM CTB_CHEQUE_CARTAO_ENVIADO_CABECALHO WHERE ID_CABECALHO = @cabecalho";
+
+        await envio.EnviarExtracoesEquals();
+
+        Assert.Single(captura.Posts);
+        Assert.Equal((false, 1, 10m), await One<(bool, int, decimal)>(Cabecalho, new { cabecalho }));
+        Assert.Contains("falha de rede", await One<string>("SELECT ERRO FROM CTB_CHEQUE_CARTAO_EQUALS_LOG WHERE ID_CABECALHO = @cabecalho", new { cabecalho }));
+
+        await envio.EnviarExtracoesEquals();
+
+        Assert.Equal(new[] { 1, 2, 1 }, captura.Posts.Select(p => JsonSerializer.Deserialize<List<Vendas>>(p).Count));
+        Assert.Equal((true, 3, 30m), await One<(bool, int, decimal)>(Cabecalho, new { cabecalho }));
     }
 
     [Fact]
@@ -86,6 +154,7 @@ public class RuleTests(ServicesFixture fx)
         var erro = await One<string>("SELECT ERRO FROM CTB_CHEQUE_CARTAO_EQUALS_LOG");
         Assert.Contains("verifique o Token", erro);
         Assert.Contains("401", erro);
+        Assert.False(await One<bool>("SELECT EXTRAIDOEQUALS FROM CTB_CHEQUE_CARTAO_ENVIADO_CABECALHO"));
     }
 
     [Fact]
@@ -142,7 +211,7 @@ public class RuleTests(ServicesFixture fx)
         Assert.Equal((id.ToString(), "ana_teste@cliente.example", "11122233344"), (pedido.Code, cliente.Email, cliente.Document));
         Assert.Equal(("BR", "SP", "São Paulo", "01310100"), (endereco.Country, endereco.State, endereco.City, endereco.Zip_Code));
         Assert.Equal(("55", "21", "988887777"), (cliente.Phones.Mobile_Phone.Country_Code, cliente.Phones.Mobile_Phone.Area_Code, cliente.Phones.Mobile_Phone.Number));
-        Assert.Equal(("55", "11", "988887777"), (cliente.Phones.Home_Phone.Country_Code, cliente.Phones.Home_Phone.Area_Code, cliente.Phones.Home_Phone.Number));
+        Assert.Equal(("55", "11", "30000000"), (cliente.Phones.Home_Phone.Country_Code, cliente.Phones.Home_Phone.Area_Code, cliente.Phones.Home_Phone.Number));
         Assert.Equal(1999, pagamento.Amount);
         Assert.Equal(new[] { 1249, 750 }, pedido.Items.Select(i => i.Amount));
         Assert.Equal(("11.111.111/0001-11", "TESTE UM", "QrBeltaro", "Beltaro POS"),

@@ -25,10 +25,10 @@ namespace Beltaro.Erp.Equals.Domain.Repository
 
         #region METODOS
         /// <summary>
-        /// Creates the table type, inserts through it, then drops it, all on one open connection.
-        /// The type is database-wide, so two calls running at once can drop or recreate it under
-        /// each other. If any step throws, the type is left behind and the next call's existence
-        /// check removes it.
+        /// Creates the table type, inserts through it, then drops it, all in one transaction on one
+        /// open connection. The type is database-wide: the transaction holds it from its creation
+        /// to its drop, so a second call running at once waits instead of dropping or recreating it
+        /// under this one. If any step throws, the transaction is rolled back with the type.
         /// </summary>
         public async Task InsertManyTempTable(List<Registro> registros)
         {
@@ -120,24 +120,26 @@ namespace Beltaro.Erp.Equals.Domain.Repository
             using (var connection = new SqlConnection(connectionString))
             {
                 await connection.OpenAsync();
+                using var transaction = connection.BeginTransaction();
 
-                SqlCommand dbccTraceOnSqlCommand = new SqlCommand(dbccTraceOnCommand, connection);
+                SqlCommand dbccTraceOnSqlCommand = new SqlCommand(dbccTraceOnCommand, connection, transaction);
                 await dbccTraceOnSqlCommand.ExecuteNonQueryAsync();
 
-                SqlCommand existsSqlCommand = new SqlCommand(existsTypeCommand, connection);
+                SqlCommand existsSqlCommand = new SqlCommand(existsTypeCommand, connection, transaction);
                 await existsSqlCommand.ExecuteNonQueryAsync();
 
-                SqlCommand createSqlCommand = new SqlCommand(createTypeCommand, connection);
+                SqlCommand createSqlCommand = new SqlCommand(createTypeCommand, connection, transaction);
                 await createSqlCommand.ExecuteNonQueryAsync();
 
-                SqlCommand insertSqlCommand = new SqlCommand(sqlCommand, connection);
+                SqlCommand insertSqlCommand = new SqlCommand(sqlCommand, connection, transaction);
                 // TypeName is required for a DataTable parameter; without it the provider cannot
                 // tell the server which table type the rows belong to.
                 insertSqlCommand.Parameters.AddWithValue("@TEMPTABLE", data).TypeName = "[dbo].[CTB_CONTROLE_RELATORIO_EQUALS_DOWNLOAD_TEMP]";
                 await insertSqlCommand.ExecuteNonQueryAsync();
 
-                SqlCommand dropSqlCommand = new SqlCommand(dropTypeCommand, connection);
+                SqlCommand dropSqlCommand = new SqlCommand(dropTypeCommand, connection, transaction);
                 await dropSqlCommand.ExecuteNonQueryAsync();
+                transaction.Commit();
 
                 // Closing here is also done by the using block's dispose; the explicit call only
                 // returns the connection sooner.

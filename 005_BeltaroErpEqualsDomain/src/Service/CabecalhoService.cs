@@ -113,6 +113,9 @@ namespace Beltaro.Erp.Equals.Domain.Service
             }
             catch (Exception ex)
             {
+                // No header is handed on, so GerarJSon writes no file and saves no record.
+                cabecalho = null;
+
                 await _ctbChequeCartaoEqualsLogRepository.Inserir(new CtbChequeCartaoEqualsLog
                 {
                     IdCartaoLog = 0,

@@ -252,7 +252,8 @@ namespace Beltaro.Erp.Equals.Domain.Service
 
                                 cabecalhoEO = await _ctbChequeCartaoEnviadoCabecalhoRepository.Obter(cabecalhoEO.CodFilial, cabecalhoEO.DataInicial);
 
-                                // Each header is sent only once. EnviarEquals catches its own
+                                // A header is sent until EnviarEquals marks it as sent, which it
+                                // does not do while a page fails. EnviarEquals catches its own
                                 // errors, so this catch only sees logging or delay failures.
                                 if (cabecalhoEO.ExtraidoEquals == false)
                                 {
@@ -324,6 +325,7 @@ namespace Beltaro.Erp.Equals.Domain.Service
                 var vendasList = new List<Vendas>();
                 decimal totalVendas = 0;
                 var qtdeVendas = 0;
+                var paginaFalhou = false;
 
                 foreach (var vendaEO in extratorVendaEOs)
                 {
@@ -402,7 +404,7 @@ namespace Beltaro.Erp.Equals.Domain.Service
                             CodFilial = cabecalho.CodFilial,
                             Erro = $"Falha ao extrair o cartão para enviar ao Equals.\n\r Erro: {ex?.Message ?? ex?.InnerException?.ToString() ?? "Exception vazia"}",
                             IdCabecalho = cabecalho.IdCabecalho,
-                            IdCartao = Convert.ToInt64(vendaEO.NumeroUnicoERP),
+                            IdCartao = long.TryParse(vendaEO.NumeroUnicoERP, out var idCartao) ? idCartao : null,
                             IdControleRelatorio = null,
                             DataLog = DateTime.Now
                         });
@@ -417,14 +419,15 @@ namespace Beltaro.Erp.Equals.Domain.Service
                     try
                     {
                         var vendasRange = GetVendasListByRange(vendasList, pag);
+
+                        string postJson = JsonSerializer.Serialize(vendasRange, settings);
+                        string returned = await _restDataService.Post(endPoint, postJson);
+
                         // Totals and count add up across pages and are rewritten after every page.
                         // A page that fails is not counted, so the stored totals only cover pages
                         // that were posted up to that point.
                         totalVendas += vendasRange.Sum(s => s.Valor);
                         qtdeVendas += vendasRange.Count();
-
-                        string postJson = JsonSerializer.Serialize(vendasRange, settings);
-                        string returned = await _restDataService.Post(endPoint, postJson);
 
                         // The response column may not exist in the table. Each page overwrites the
                         // previous response, so only the last page's response is kept, cut to 250
@@ -463,6 +466,7 @@ namespace Beltaro.Erp.Equals.Domain.Service
                     }
                     catch (Exception ex)
                     {
+                        paginaFalhou = true;
                         await _ctbChequeCartaoEqualsLogRepository.Inserir(new CtbChequeCartaoEqualsLog()
                         {
                             IdCartaoLog = 0,
@@ -476,10 +480,16 @@ namespace Beltaro.Erp.Equals.Domain.Service
                     }
                 }
 
+                // A page that was not posted leaves the header unsent, so the next run sends it again.
+                if (paginaFalhou)
+                {
+                    return "Falha ao enviar as vendas ao Equals: o cabeçalho será enviado novamente.";
+                }
+
                 #region Alterações nos Registros
-                // This point is reached even when some sales or pages failed. Once ExtraidoEquals
-                // is true, EnviarExtracoesEquals skips this header and ExpurgarExtracoesEfetuadas
-                // moves its file to the archive folder.
+                // This point is reached even when some sales failed and were skipped. Once
+                // ExtraidoEquals is true, EnviarExtracoesEquals skips this header and
+                // ExpurgarExtracoesEfetuadas moves its file to the archive folder.
                 cabecalho.Valido = true;                //Marca o cabeçalho como válido
                 cabecalho.GeradoExtract = true;        //Marca o cabeçalho como True para Gerado Extract
                 cabecalho.GeradoJSon = true;           //Marca como gerado o arquivo para não ser Gerado o Json novamente

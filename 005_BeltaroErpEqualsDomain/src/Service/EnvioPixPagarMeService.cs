@@ -94,10 +94,9 @@ public class EnvioPixPagarMeService : IEnvioPixPagarMeService
                                     Home_Phone home_Phone = new Home_Phone();
                                     home_Phone.Country_Code = (!string.IsNullOrWhiteSpace(consumidor.DdiTelefone)) ? consumidor.DdiTelefone.TrimEnd() : "55";
                                     home_Phone.Area_Code = (!string.IsNullOrWhiteSpace(consumidor.DddTelefone)) ? consumidor.DddTelefone.TrimEnd() : "11";
-                                    // The home phone number is taken from Celular, not from a
-                                    // home-number field, so both phones carry the same number when
-                                    // Celular is set.
-                                    home_Phone.Number = (!string.IsNullOrWhiteSpace(consumidor.Celular)) ? consumidor.Celular.TrimEnd() : "30000000";
+                                    // The home phone takes its number from Telefone, like its
+                                    // country and area codes.
+                                    home_Phone.Number = (!string.IsNullOrWhiteSpace(consumidor.Telefone)) ? consumidor.Telefone.TrimEnd() : "30000000";
                                     phones.Home_Phone = home_Phone;
                                     pedido.Customer.Phones = phones;
 
