@@ -8,6 +8,6 @@ public class Shipping
     public Int32 Amount { get; set; }
     public string Description { get; set; }
     public string Recipient_Name { get; set; }
-    public string Eecipient_Phone { get; set; }
+    public string Recipient_Phone { get; set; }
     public Address Address { get; set; }
 }
