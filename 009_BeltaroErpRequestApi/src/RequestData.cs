@@ -39,9 +39,9 @@ namespace Beltaro.Erp.RequestApi
 					// all.
 					httpResponse = httpClient.PostAsync(url, content).Result;
 
-					// A non-success status throws here and reaches the general catch, which keeps
-					// only the message text.
-					httpResponse.EnsureSuccessStatusCode();
+					// A non-success status throws here, with the server's error body as its message,
+					// and reaches the general catch.
+					EnsureSuccessStatusCode(httpResponse);
 					// 200  /  201
 					if (httpResponse.StatusCode == HttpStatusCode.Created ||
 						httpResponse.StatusCode == HttpStatusCode.OK)
@@ -75,9 +75,17 @@ namespace Beltaro.Erp.RequestApi
 			}
 			catch (Exception ex)
 			{
-				// Rethrows as a plain Exception with the message only, so the inner exception and
-				// status code are not kept.
-				throw new Exception(ex.Message);
+				// Rethrows as a plain Exception with the same message; the original exception, with
+				// its status code and stack trace, is kept as the inner exception.
+				throw new Exception(ex.Message, ex);
+			}
+			finally
+			{
+				if (httpResponse != null)
+				{
+					httpResponse.Dispose();
+					httpResponse = null;
+				}
 			}
 		}
 
@@ -98,7 +106,7 @@ namespace Beltaro.Erp.RequestApi
 				{
 					httpResponse = httpClient.GetAsync(url).Result;
 
-					httpResponse.EnsureSuccessStatusCode();
+					EnsureSuccessStatusCode(httpResponse);
 					// 200
 					if (httpResponse.StatusCode == HttpStatusCode.OK)
 					{
@@ -128,7 +136,7 @@ namespace Beltaro.Erp.RequestApi
 				}
 				catch (Exception ex)
 				{
-					throw new Exception(ex.Message);
+					throw new Exception(ex.Message, ex);
 				}
 				finally {
 					if (httpResponse != null) {
@@ -158,7 +166,7 @@ namespace Beltaro.Erp.RequestApi
 				{
 					httpResponse = httpClient.DeleteAsync(url).Result;
 
-					httpResponse.EnsureSuccessStatusCode();
+					EnsureSuccessStatusCode(httpResponse);
 				}
 				catch (WebException ex)
 				{
@@ -180,7 +188,7 @@ namespace Beltaro.Erp.RequestApi
 				}
 				catch (Exception ex)
 				{
-					throw new Exception(ex.Message);
+					throw new Exception(ex.Message, ex);
 				}
 				finally
 				{
@@ -192,6 +200,23 @@ namespace Beltaro.Erp.RequestApi
 				}
 			}
 
+		}
+
+		/// <summary>
+		/// HttpClient raises no WebException: an error status is read here, and the body the server
+		/// sent with it, when there is one, becomes the exception's message.
+		/// </summary>
+		private static void EnsureSuccessStatusCode(HttpResponseMessage httpResponse)
+		{
+			if (!httpResponse.IsSuccessStatusCode)
+			{
+				var responseBody = httpResponse.Content.ReadAsStringAsync().Result;
+				if (!String.IsNullOrWhiteSpace(responseBody))
+				{
+					throw new Exception(responseBody);
+				}
+			}
+			httpResponse.EnsureSuccessStatusCode();
 		}
 	}
 }

@@ -32,6 +32,10 @@ public class ApiJobTests(ApiFixture api) : IClassFixture<ApiFixture>
         Assert.Equal(HttpStatusCode.OK, (await api.Http.SendAsync(ToEquals(HttpMethod.Get, $"/api/retornos/{id}"))).StatusCode);
         Assert.Equal(new object[] { id, (short)1, "\"0001\",\"0002\"" },
             ApiFixture.Row("SELECT ID_GERACAO, STATUS_GERACAO, ID_GRUPO_EQUALS FROM CTB_CONTROLE_RELATORIO_EQUALS WHERE ID_CONTROLE_RELATORIO = 60001"));
+        // Equals refuses a period that ends before it starts: its own message comes back.
+        var refused = await api.Http.PostAsJsonAsync("api/RelatorioEquals", new { idControle = 60001, idRelatorio = 12, dataIni = 20250131, dataFim = 20250101, filtroEstabelecimentos = new[] { "0001" } });
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.Contains("dataMovimentacaoInicial/dataMovimentacaoFinal", await refused.Content.ReadAsStringAsync());
     }
 
     [Fact]
@@ -69,6 +73,7 @@ public class ApiJobTests(ApiFixture api) : IClassFixture<ApiFixture>
         Assert.True((bool)page["pageInfo"]!["hasNextPage"]!);
         var refused = await Json(await api.Http.PostAsync("graphql", query));
         Assert.Equal("AUTH_NOT_AUTHENTICATED", (string?)refused["errors"]![0]!["extensions"]!["code"]);
+        Assert.Contains("not authorized", (string?)refused["errors"]![0]!["message"]);
         Assert.Null(refused["data"]!["receptorVendasEquals"]);
     }
 

@@ -6,6 +6,6 @@ public class GraphQLErrorFilter : IErrorFilter
 {
     public IError OnError(IError error)
     {
-        return error.WithMessage(error?.Exception?.Message ?? "Erro não determinado GraphQL");
+        return error.WithMessage(error?.Exception?.Message ?? error?.Message ?? "Erro não determinado GraphQL");
     }
 }

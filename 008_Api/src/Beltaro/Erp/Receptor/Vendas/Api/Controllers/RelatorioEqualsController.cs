@@ -119,7 +119,7 @@ namespace Beltaro.Erp.Receptor.Vendas.Api.Controllers
         {
             try
             {
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 var PageSize = 99999;
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", objConfiguration.GetSection("AppSettings:TokenSolicitarRelatorioNovo").Value);
 
