@@ -26,14 +26,25 @@ namespace Installers.Tests
 
         private static void Salvar(Form form) => ((Button)Find(form, "btnSalvar")).PerformClick();
 
+        /// <summary>The Services' settings file that 001 edits: a token, two numbers and the encrypted connection.</summary>
+        private void WriteServicesSettings() => File.WriteAllText(_file, new JObject
+        {
+            ["AppSettings"] = new JObject { ["Token"] = "Basic tk", ["DiasMaximosIntegracao"] = 30, ["MilisengundosEspera"] = 1000 },
+            ["ConnectionStrings"] = new JObject { ["MSSQLConnection"] = CryptoHelper.EncryptString(Conn("BELTARO")) },
+        }.ToString());
+
+        /// <summary>The API's settings file that 002 edits: URL, provider DEV, token and its connection.</summary>
+        private void WriteApiSettings() => File.WriteAllText(_file, new JObject
+        {
+            ["Urls"] = "http://127.0.0.1:45080",
+            ["AppSettings"] = new JObject { ["CURRENT_PROVIDER"] = "DEV", ["TokenSolicitarRelatorio"] = "Basic tk" },
+            ["ConectionStrings"] = new JObject { ["DEV_DATABASE"] = Conn("BELTARO") },
+        }.ToString());
+
         [Fact]
         public void FormInstallerOpensTheDecryptedSettingsAndSavesThemEncrypted()
         {
-            File.WriteAllText(_file, new JObject
-            {
-                ["AppSettings"] = new JObject { ["Token"] = "Basic tk", ["DiasMaximosIntegracao"] = 30, ["MilisengundosEspera"] = 1000 },
-                ["ConnectionStrings"] = new JObject { ["MSSQLConnection"] = CryptoHelper.EncryptString(Conn("BELTARO")) },
-            }.ToString());
+            WriteServicesSettings();
             using var form = new Form001.ConfigInstallForm(_file, null, "1.0", null);
             form.Show();
             Assert.Equal("BELTARO", Find(form, "txtDataBase").Text);
@@ -57,12 +68,7 @@ namespace Installers.Tests
         [Fact]
         public void InstallWizardChecksTheProviderAndSavesTheApiSettings()
         {
-            File.WriteAllText(_file, new JObject
-            {
-                ["Urls"] = "http://127.0.0.1:45080",
-                ["AppSettings"] = new JObject { ["CURRENT_PROVIDER"] = "DEV", ["TokenSolicitarRelatorio"] = "Basic tk" },
-                ["ConectionStrings"] = new JObject { ["DEV_DATABASE"] = Conn("BELTARO") },
-            }.ToString());
+            WriteApiSettings();
             using var form = new Wizard002.ConfigInstallForm(_file, null, "1.0", null);
             form.Show();
             Assert.Equal("BELTARO", Find(form, "txtDataBase").Text);
@@ -130,20 +136,10 @@ namespace Installers.Tests
                 _boxes.Shown.Clear();
             }
 
-            File.WriteAllText(_file, new JObject
-            {
-                ["AppSettings"] = new JObject { ["Token"] = "Basic tk", ["DiasMaximosIntegracao"] = 30, ["MilisengundosEspera"] = 1000 },
-                ["ConnectionStrings"] = new JObject { ["MSSQLConnection"] = CryptoHelper.EncryptString(Conn("BELTARO")) },
-            }.ToString());
+            WriteServicesSettings();
             using (var form = new Form001.ConfigInstallForm(_file, null, "1.0", "servico.exe") { IsInstall = true })
                 Install(form);
-
-            File.WriteAllText(_file, new JObject
-            {
-                ["Urls"] = "http://127.0.0.1:45080",
-                ["AppSettings"] = new JObject { ["CURRENT_PROVIDER"] = "DEV", ["TokenSolicitarRelatorio"] = "Basic tk" },
-                ["ConectionStrings"] = new JObject { ["DEV_DATABASE"] = Conn("BELTARO") },
-            }.ToString());
+            WriteApiSettings();
             using (var form = new Wizard002.ConfigInstallForm(_file, null, "1.0", "servico.exe") { IsInstall = true })
                 Install(form);
         }

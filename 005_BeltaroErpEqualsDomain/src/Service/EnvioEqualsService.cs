@@ -480,7 +480,8 @@ namespace Beltaro.Erp.Equals.Domain.Service
                     }
                 }
 
-                // A page that was not posted leaves the header unsent, so the next run sends it again.
+                // A page that was not posted leaves the header unsent, so the next run sends it
+                // again.
                 if (paginaFalhou)
                 {
                     return "Falha ao enviar as vendas ao Equals: o cabeçalho será enviado novamente.";
