@@ -1,4 +1,4 @@
-// Stand-in for the maker's framework Beltaro.Engine: the startup base class 008's Startup derives from.
+// Stand-in for the maker's framework Beltaro.Engine: the startup base class the API's Startup derives from.
 using Asp.Versioning;
 using Asp.Versioning.ApiExplorer;
 using Microsoft.AspNetCore.Builder;

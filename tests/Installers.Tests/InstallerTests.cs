@@ -26,14 +26,14 @@ namespace Installers.Tests
 
         private static void Salvar(Form form) => ((Button)Find(form, "btnSalvar")).PerformClick();
 
-        /// <summary>The Services' settings file that 001 edits: a token, two numbers and the encrypted connection.</summary>
+        /// <summary>The Services' settings file that CustomFormInstaller edits: a token, two numbers and the encrypted connection.</summary>
         private void WriteServicesSettings() => File.WriteAllText(_file, new JObject
         {
             ["AppSettings"] = new JObject { ["Token"] = "Basic tk", ["DiasMaximosIntegracao"] = 30, ["MilisengundosEspera"] = 1000 },
             ["ConnectionStrings"] = new JObject { ["MSSQLConnection"] = CryptoHelper.EncryptString(Conn("BELTARO")) },
         }.ToString());
 
-        /// <summary>The API's settings file that 002 edits: URL, provider DEV, token and its connection.</summary>
+        /// <summary>The API's settings file that CustomInstallWizard edits: URL, provider DEV, token and its connection.</summary>
         private void WriteApiSettings() => File.WriteAllText(_file, new JObject
         {
             ["Urls"] = "http://127.0.0.1:45080",
