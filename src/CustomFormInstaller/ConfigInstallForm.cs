@@ -117,7 +117,7 @@ namespace CustomFormInstaller
                         {
                             // The account and password are empty unless the service-account dialog
                             // returned a valid user.
-                            return result = Sevices.ServiceInstallerHelper.InstallService("BeltaroErpEqualsServices", _appServicePah, _userService, _pwService);
+                            return result = Services.ServiceInstallerHelper.InstallService("BeltaroErpEqualsServices", _appServicePah, _userService, _pwService);
                         });
                     }
                     finally

@@ -1,4 +1,4 @@
-using CustomInstallWizard.Sevices;
+using CustomInstallWizard.Services;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -10,7 +10,7 @@ namespace CustomInstallWizard
     using System.Xml;
     using CustomInstallWizard.Forms;
     using CustomInstallWizard.Model;
-    using CustomInstallWizard.Sevices;
+    using CustomInstallWizard.Services;
     using Newtonsoft.Json;
 
     /// <summary>

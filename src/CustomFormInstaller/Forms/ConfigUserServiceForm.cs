@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
-using CustomFormInstaller.Sevices;
+using CustomFormInstaller.Services;
 
 namespace CustomFormInstaller.Forms
 {

@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
-using CustomInstallWizard.Sevices;
+using CustomInstallWizard.Services;
 
 namespace CustomInstallWizard.Forms
 {

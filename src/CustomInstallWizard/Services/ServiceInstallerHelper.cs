@@ -4,7 +4,7 @@ using System.DirectoryServices.AccountManagement;
 using System.ServiceProcess;
 using System.Windows.Forms;
 
-namespace CustomInstallWizard.Sevices
+namespace CustomInstallWizard.Services
 {
     public class ServiceInstallerHelper
     {

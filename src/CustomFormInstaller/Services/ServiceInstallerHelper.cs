@@ -4,7 +4,7 @@ using System.DirectoryServices.AccountManagement;
 using System.ServiceProcess;
 using System.Windows.Forms;
 
-namespace CustomFormInstaller.Sevices
+namespace CustomFormInstaller.Services
 {
     /// <summary>
     /// Installs, starts and removes Windows services through sc.exe and ServiceController. Most
