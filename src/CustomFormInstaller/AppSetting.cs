@@ -36,8 +36,7 @@ namespace CustomFormInstaller
             try
             {
                 string jsonContent = File.ReadAllText(_jsonFilePath);
-                AppConfigurations appConfig = JsonConvert.DeserializeObject<AppConfigurations>(jsonContent);
-                return appConfig;
+                return JsonConvert.DeserializeObject<AppConfigurations>(jsonContent);
             }
             catch (Exception ex)
             {

@@ -66,12 +66,12 @@ namespace CustomFormInstaller
             this.checkUserService = new System.Windows.Forms.CheckBox();
             this.lblVersao = new System.Windows.Forms.Label();
             this.label7 = new System.Windows.Forms.Label();
-            this.checlTrusted_Connection = new System.Windows.Forms.CheckBox();
+            this.checkTrusted_Connection = new System.Windows.Forms.CheckBox();
             this.TestConnection = new System.Windows.Forms.Button();
             this.btnSalvar = new System.Windows.Forms.Button();
             this.cbServer = new System.Windows.Forms.ComboBox();
-            this.checIntegrarEquals = new System.Windows.Forms.CheckBox();
-            this.checIntegrarQrBeltaro = new System.Windows.Forms.CheckBox();
+            this.checkIntegrarEquals = new System.Windows.Forms.CheckBox();
+            this.checkIntegrarQrBeltaro = new System.Windows.Forms.CheckBox();
             this.groupBox1.SuspendLayout();
             this.SuspendLayout();
             // 
@@ -81,7 +81,7 @@ namespace CustomFormInstaller
             this.txtUser.Name = "txtUser";
             this.txtUser.Size = new System.Drawing.Size(257, 20);
             this.txtUser.TabIndex = 4;
-            this.txtUser.TextChanged += new System.EventHandler(this.textBox1_TextChanged);
+            this.txtUser.TextChanged += new System.EventHandler(this.txtUser_TextChanged);
             // 
             // label1
             // 
@@ -373,7 +373,7 @@ namespace CustomFormInstaller
             this.checkUserService.TabIndex = 38;
             this.checkUserService.Text = "Instalar com usuário de serviço ";
             this.checkUserService.UseVisualStyleBackColor = true;
-            this.checkUserService.CheckedChanged += new System.EventHandler(this.checkBox2_CheckedChanged);
+            this.checkUserService.CheckedChanged += new System.EventHandler(this.checkUserService_CheckedChanged);
             // 
             // lblVersao
             // 
@@ -393,16 +393,16 @@ namespace CustomFormInstaller
             this.label7.TabIndex = 39;
             this.label7.Text = "Versão Api:";
             // 
-            // checlTrusted_Connection
+            // checkTrusted_Connection
             // 
-            this.checlTrusted_Connection.AutoSize = true;
-            this.checlTrusted_Connection.Location = new System.Drawing.Point(345, 57);
-            this.checlTrusted_Connection.Name = "checlTrusted_Connection";
-            this.checlTrusted_Connection.Size = new System.Drawing.Size(122, 17);
-            this.checlTrusted_Connection.TabIndex = 11;
-            this.checlTrusted_Connection.Text = "Trusted_Connection";
-            this.checlTrusted_Connection.UseVisualStyleBackColor = true;
-            this.checlTrusted_Connection.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.checkTrusted_Connection.AutoSize = true;
+            this.checkTrusted_Connection.Location = new System.Drawing.Point(345, 57);
+            this.checkTrusted_Connection.Name = "checkTrusted_Connection";
+            this.checkTrusted_Connection.Size = new System.Drawing.Size(122, 17);
+            this.checkTrusted_Connection.TabIndex = 11;
+            this.checkTrusted_Connection.Text = "Trusted_Connection";
+            this.checkTrusted_Connection.UseVisualStyleBackColor = true;
+            this.checkTrusted_Connection.CheckedChanged += new System.EventHandler(this.checkTrusted_Connection_CheckedChanged);
             // 
             // TestConnection
             // 
@@ -412,7 +412,7 @@ namespace CustomFormInstaller
             this.TestConnection.TabIndex = 12;
             this.TestConnection.Text = "Testar Conexão";
             this.TestConnection.UseVisualStyleBackColor = true;
-            this.TestConnection.Click += new System.EventHandler(this.button1_Click);
+            this.TestConnection.Click += new System.EventHandler(this.TestConnection_Click);
             // 
             // btnSalvar
             // 
@@ -434,27 +434,27 @@ namespace CustomFormInstaller
             this.cbServer.TabIndex = 2;
             this.cbServer.SelectedIndexChanged += new System.EventHandler(this.cbServer_SelectedIndexChanged);
             // 
-            // checIntegrarEquals
+            // checkIntegrarEquals
             // 
-            this.checIntegrarEquals.AutoSize = true;
-            this.checIntegrarEquals.Location = new System.Drawing.Point(9, 96);
-            this.checIntegrarEquals.Name = "checIntegrarEquals";
-            this.checIntegrarEquals.Size = new System.Drawing.Size(136, 17);
-            this.checIntegrarEquals.TabIndex = 13;
-            this.checIntegrarEquals.Text = "Integrar Cartões Equals";
-            this.checIntegrarEquals.UseVisualStyleBackColor = true;
-            this.checIntegrarEquals.CheckedChanged += new System.EventHandler(this.checIntegrarEquals_CheckedChanged);
+            this.checkIntegrarEquals.AutoSize = true;
+            this.checkIntegrarEquals.Location = new System.Drawing.Point(9, 96);
+            this.checkIntegrarEquals.Name = "checkIntegrarEquals";
+            this.checkIntegrarEquals.Size = new System.Drawing.Size(136, 17);
+            this.checkIntegrarEquals.TabIndex = 13;
+            this.checkIntegrarEquals.Text = "Integrar Cartões Equals";
+            this.checkIntegrarEquals.UseVisualStyleBackColor = true;
+            this.checkIntegrarEquals.CheckedChanged += new System.EventHandler(this.checkIntegrarEquals_CheckedChanged);
             // 
-            // checIntegrarQrBeltaro
+            // checkIntegrarQrBeltaro
             // 
-            this.checIntegrarQrBeltaro.AutoSize = true;
-            this.checIntegrarQrBeltaro.Location = new System.Drawing.Point(161, 96);
-            this.checIntegrarQrBeltaro.Name = "checIntegrarQrBeltaro";
-            this.checIntegrarQrBeltaro.Size = new System.Drawing.Size(153, 17);
-            this.checIntegrarQrBeltaro.TabIndex = 14;
-            this.checIntegrarQrBeltaro.Text = "Integrar Qr Beltaro - Pagar-Me";
-            this.checIntegrarQrBeltaro.UseVisualStyleBackColor = true;
-            this.checIntegrarQrBeltaro.CheckedChanged += new System.EventHandler(this.checIntegrarQrBeltaro_CheckedChanged);
+            this.checkIntegrarQrBeltaro.AutoSize = true;
+            this.checkIntegrarQrBeltaro.Location = new System.Drawing.Point(161, 96);
+            this.checkIntegrarQrBeltaro.Name = "checkIntegrarQrBeltaro";
+            this.checkIntegrarQrBeltaro.Size = new System.Drawing.Size(153, 17);
+            this.checkIntegrarQrBeltaro.TabIndex = 14;
+            this.checkIntegrarQrBeltaro.Text = "Integrar Qr Beltaro - Pagar-Me";
+            this.checkIntegrarQrBeltaro.UseVisualStyleBackColor = true;
+            this.checkIntegrarQrBeltaro.CheckedChanged += new System.EventHandler(this.checkIntegrarQrBeltaro_CheckedChanged);
             // 
             // ConfigInstallForm
             // 
@@ -462,9 +462,9 @@ namespace CustomFormInstaller
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.BackColor = System.Drawing.SystemColors.ButtonHighlight;
             this.ClientSize = new System.Drawing.Size(668, 397);
-            this.Controls.Add(this.checIntegrarQrBeltaro);
-            this.Controls.Add(this.checIntegrarEquals);
-            this.Controls.Add(this.checlTrusted_Connection);
+            this.Controls.Add(this.checkIntegrarQrBeltaro);
+            this.Controls.Add(this.checkIntegrarEquals);
+            this.Controls.Add(this.checkTrusted_Connection);
             this.Controls.Add(this.TestConnection);
             this.Controls.Add(this.cbServer);
             this.Controls.Add(this.btnSalvar);
@@ -482,7 +482,7 @@ namespace CustomFormInstaller
             this.Name = "ConfigInstallForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Configurar Instalador";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.ConfigInstallForm_Load);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.ResumeLayout(false);
@@ -507,7 +507,7 @@ namespace CustomFormInstaller
         private ComboBox cbServer;
         private Label lblVersao;
         private Label label7;
-        private CheckBox checlTrusted_Connection;
+        private CheckBox checkTrusted_Connection;
         private CheckBox checkUserService;
         private TextBox txtDiasMaximos;
         private Label label6;
@@ -529,8 +529,8 @@ namespace CustomFormInstaller
         private Label label15;
         private TextBox txtHora;
         private Label label16;
-        private CheckBox checIntegrarEquals;
-        private CheckBox checIntegrarQrBeltaro;
+        private CheckBox checkIntegrarEquals;
+        private CheckBox checkIntegrarQrBeltaro;
         private Label label17;
         private TextBox txtPagarMe;
     }

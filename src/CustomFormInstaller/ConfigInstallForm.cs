@@ -12,7 +12,7 @@ namespace CustomFormInstaller
 {
     public partial class ConfigInstallForm : Form
     {
-        private readonly string _appServicePah = string.Empty;
+        private readonly string _appServicePath = string.Empty;
         private string _userService = string.Empty;
         private string _pwService = string.Empty;
         private string _path;
@@ -31,16 +31,16 @@ namespace CustomFormInstaller
         {
             InitializeComponent();
         }
-        public ConfigInstallForm(string path, string appCustomConfigPath, string version, string appServicePah)
+        public ConfigInstallForm(string path, string appCustomConfigPath, string version, string appServicePath)
         {
             InitializeComponent();
             this.TopMost = true;
             _path = path;
             _configFilePath = appCustomConfigPath;
             _version = version;
-            _appServicePah = appServicePah;
+            _appServicePath = appServicePath;
         }
-        private void Form1_Load(object sender, EventArgs e)
+        private void ConfigInstallForm_Load(object sender, EventArgs e)
         {
             LoadForm();
         }
@@ -55,7 +55,7 @@ namespace CustomFormInstaller
             this.Focus();
         }
 
-        private void textBox1_TextChanged(object sender, EventArgs e)
+        private void txtUser_TextChanged(object sender, EventArgs e)
         {
         }
 
@@ -67,17 +67,17 @@ namespace CustomFormInstaller
         /// Builds the same connection string as ConfigureAppSetting and tests it without saving
         /// anything. Both builders must be changed together.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void TestConnection_Click(object sender, EventArgs e)
         {
             try
             {
                 AppSetting _appInstall = new AppSetting();
                 var _connectionSetting = string.Empty;
 
-                if (checlTrusted_Connection.Checked)
+                if (checkTrusted_Connection.Checked)
                 {
                     _connectionSetting = $@"Data Source={cbServer.Text}; Initial Catalog={txtDataBase.Text}; Application Name=BeltaroEqualsServices; " +
-                                          $"Timeout={txtTimeOut.Text}; Trusted_Connection={checlTrusted_Connection.Checked}";
+                                          $"Timeout={txtTimeOut.Text}; Trusted_Connection={checkTrusted_Connection.Checked}";
                 }
                 else
                 {
@@ -117,7 +117,7 @@ namespace CustomFormInstaller
                         {
                             // The account and password are empty unless the service-account dialog
                             // returned a valid user.
-                            return result = Services.ServiceInstallerHelper.InstallService("BeltaroErpEqualsServices", _appServicePah, _userService, _pwService);
+                            return Services.ServiceInstallerHelper.InstallService("BeltaroErpEqualsServices", _appServicePath, _userService, _pwService);
                         });
                     }
                     finally
@@ -144,11 +144,11 @@ namespace CustomFormInstaller
         {
         }
 
-        private void chkTrustCerrificate_CheckedChanged(object sender, EventArgs e)
+        private void chkTrustCertificate_CheckedChanged(object sender, EventArgs e)
         {
         }
 
-        private void checkBox2_CheckedChanged(object sender, EventArgs e)
+        private void checkUserService_CheckedChanged(object sender, EventArgs e)
         {
             using Forms.ConfigUserServiceForm configUserServiceForm = new Forms.ConfigUserServiceForm();
             if (checkUserService.Checked)
@@ -181,11 +181,11 @@ namespace CustomFormInstaller
         {
 
         }
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void checkTrusted_Connection_CheckedChanged(object sender, EventArgs e)
         {
             // Unchecking re-enables the boxes but does not restore the values cleared when it was
             // checked.
-            if (checlTrusted_Connection.Checked)
+            if (checkTrusted_Connection.Checked)
             {
                 txtUser.Text = string.Empty;
                 txtPassWord.Text = string.Empty;
@@ -220,10 +220,10 @@ namespace CustomFormInstaller
 
                 // Checked.ToString() writes "Trusted_Connection=True". SqlConnectionStringBuilder
                 // in GetConfig reads that key back as IntegratedSecurity.
-                if (checlTrusted_Connection.Checked)
+                if (checkTrusted_Connection.Checked)
                 {
                     _connectionSetting = $@"Data Source={cbServer.Text}; Initial Catalog={txtDataBase.Text}; " +
-                                           $"Application Name=BeltaroEqualsServices; Timeout={txtTimeOut.Text}; Trusted_Connection={checlTrusted_Connection.Checked}";
+                                           $"Application Name=BeltaroEqualsServices; Timeout={txtTimeOut.Text}; Trusted_Connection={checkTrusted_Connection.Checked}";
                 }
                 else
                 {
@@ -242,7 +242,7 @@ namespace CustomFormInstaller
                 {
                     configJson.AppSettings = new Model.AppSettings();
                 }
-                if (checIntegrarEquals.Checked && string.IsNullOrWhiteSpace(txtToken.Text))
+                if (checkIntegrarEquals.Checked && string.IsNullOrWhiteSpace(txtToken.Text))
                 {
                     MessageBox.Show("Por favor, informar corretamente o Token da Equals.", "Erro",
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -255,15 +255,14 @@ namespace CustomFormInstaller
                 var token = "Basic " + (txtToken.Text ?? string.Empty);
                 configJson.AppSettings.Token = token;
 
-                if (checIntegrarQrBeltaro.Checked && string.IsNullOrWhiteSpace(txtPagarMe.Text))
+                if (checkIntegrarQrBeltaro.Checked && string.IsNullOrWhiteSpace(txtPagarMe.Text))
                 {
                     MessageBox.Show("Por favor, informar corretamente o Token da Pagar-Me.", "Erro",
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;
                 }
 
-                var pagarMe = txtPagarMe.Text ?? null;
-                configJson.AppSettings.TokenPagarme = pagarMe;
+                configJson.AppSettings.TokenPagarme = txtPagarMe.Text;
 
                 // The endpoints, interval, page sizes and semaphore name are fixed here. Every
                 // save overwrites whatever the file held for them.
@@ -278,12 +277,12 @@ namespace CustomFormInstaller
                 configJson.AppSettings.Semaforo = "Semaforo.start";
                 configJson.AppSettings.TransacoesRequestEquals = 100;
 
-                configJson.AppSettings.ExecutaExtracaoEquals = checIntegrarEquals.Checked;
-                configJson.AppSettings.ExecutaPixPagarme = checIntegrarQrBeltaro.Checked;
+                configJson.AppSettings.ExecutaExtracaoEquals = checkIntegrarEquals.Checked;
+                configJson.AppSettings.ExecutaPixPagarme = checkIntegrarQrBeltaro.Checked;
 
                 // The folders are required only while the integration is enabled. Whatever text
                 // sits in the disabled boxes is still saved below.
-                if (checIntegrarEquals.Checked)
+                if (checkIntegrarEquals.Checked)
                 {
                     if (string.IsNullOrWhiteSpace(txtJson.Text))
                     {
@@ -327,7 +326,7 @@ namespace CustomFormInstaller
 
                 configJson.AppSettings.DiasMaximosIntegracao = diasMaximosIntegracao;
 
-                if (checIntegrarEquals.Checked)
+                if (checkIntegrarEquals.Checked)
                 {
                     var _tentativasEnvioRelatorio = 0;
                     try
@@ -378,7 +377,7 @@ namespace CustomFormInstaller
 
                 configJson.AppSettings.MilisengundosEspera = milisegundos;
 
-                if (checIntegrarEquals.Checked)
+                if (checkIntegrarEquals.Checked)
                 {
                     var diasExpurgoCabecalho = 0;
                     try
@@ -407,7 +406,7 @@ namespace CustomFormInstaller
                 }
 
 
-                if (checIntegrarEquals.Checked)
+                if (checkIntegrarEquals.Checked)
                 {
                     var diasExpurgoLog = 0;
                     try
@@ -437,7 +436,7 @@ namespace CustomFormInstaller
                 }
 
 
-                if (checIntegrarEquals.Checked)
+                if (checkIntegrarEquals.Checked)
                 {
                     var diasGeracaoCabecalho = 0;
                     try
@@ -467,7 +466,7 @@ namespace CustomFormInstaller
                 }
 
 
-                if (checIntegrarEquals.Checked)
+                if (checkIntegrarEquals.Checked)
                 {
                     var horaGeracaoCabecalho = 0;
                     try
@@ -533,7 +532,7 @@ namespace CustomFormInstaller
                     // the parameterless constructor the field is null and this step is skipped.
                     if (!string.IsNullOrEmpty(_configFilePath))
                     {
-                        WriteConfigurarionForm(_configFilePath, _path, IsInstall, _version);
+                        WriteConfigurationForm(_configFilePath, _path, IsInstall, _version);
                     }
                     return true;
                 }
@@ -564,9 +563,9 @@ namespace CustomFormInstaller
         /// Creates the file with a configuration root when it is missing; otherwise it loads and
         /// updates the file in place. Each element is added on first write and overwritten
         /// afterwards. isInstall is written as "True" or "False", which bool.TryParse in
-        /// ReadConfigurarionForm accepts.
+        /// ReadConfigurationForm accepts.
         /// </summary>
-        private void WriteConfigurarionForm(string arquivo, string urlPath, bool isInstall, string version)
+        private void WriteConfigurationForm(string arquivo, string urlPath, bool isInstall, string version)
         {
             try
             {
@@ -626,7 +625,7 @@ namespace CustomFormInstaller
         /// An empty file argument falls back to _configFilePath. The outputs default to "", false
         /// and "" when the file or an element is missing. An unparseable isInstall leaves false.
         /// </summary>
-        private void ReadConfigurarionForm(string arquivo, out string urlPath, out bool isInstall, out string version)
+        private void ReadConfigurationForm(string arquivo, out string urlPath, out bool isInstall, out string version)
         {
             try
             {
@@ -708,9 +707,9 @@ namespace CustomFormInstaller
                         txtPassWord.Text = _connectionBuilder.Password.ToString();
                         txtTimeOut.Text = _connectionBuilder.ConnectTimeout.ToString();
                         // This is set after the user and password boxes are filled. When the
-                        // change turns the box on, checkBox1_CheckedChanged runs last and clears
+                        // change turns the box on, checkTrusted_Connection_CheckedChanged runs last and clears
                         // and disables both boxes.
-                        checlTrusted_Connection.Checked = _connectionBuilder.IntegratedSecurity;
+                        checkTrusted_Connection.Checked = _connectionBuilder.IntegratedSecurity;
                     }
                     else
                     {
@@ -740,9 +739,9 @@ namespace CustomFormInstaller
                     txtHora.Text = configJson.AppSettings.HoraGeracaoCabecalho.ToString();
                     // Setting Checked raises CheckedChanged only when the value changes. The
                     // Enabled states below are therefore set explicitly too, and must match
-                    // checIntegrarEquals_CheckedChanged.
-                    checIntegrarEquals.Checked = configJson.AppSettings.ExecutaExtracaoEquals;
-                    checIntegrarQrBeltaro.Checked = configJson.AppSettings.ExecutaPixPagarme;
+                    // checkIntegrarEquals_CheckedChanged.
+                    checkIntegrarEquals.Checked = configJson.AppSettings.ExecutaExtracaoEquals;
+                    checkIntegrarQrBeltaro.Checked = configJson.AppSettings.ExecutaPixPagarme;
 
                     if (configJson.AppSettings.ExecutaExtracaoEquals)
                     {
@@ -828,7 +827,7 @@ namespace CustomFormInstaller
 
             // This always reads the XML file beside the executable, not _configFilePath. Its
             // version is shown only when no version was passed in.
-            ReadConfigurarionForm(arquivoXml, out string urlPath, out bool isInstall, out string version);
+            ReadConfigurationForm(arquivoXml, out string urlPath, out bool isInstall, out string version);
             lblVersao.Text = string.IsNullOrEmpty(_version) ? version.Trim() : _version;
         }
 
@@ -844,9 +843,9 @@ namespace CustomFormInstaller
         /// <summary>
         /// These must cover the same controls as the Enabled block in GetConfig.
         /// </summary>
-        private void checIntegrarEquals_CheckedChanged(object sender, EventArgs e)
+        private void checkIntegrarEquals_CheckedChanged(object sender, EventArgs e)
         {
-            if (checIntegrarEquals.Checked)
+            if (checkIntegrarEquals.Checked)
             {
                 txtExpurgo.Enabled = true;
                 txtJson.Enabled = true;
@@ -870,9 +869,9 @@ namespace CustomFormInstaller
             }
         }
 
-        private void checIntegrarQrBeltaro_CheckedChanged(object sender, EventArgs e)
+        private void checkIntegrarQrBeltaro_CheckedChanged(object sender, EventArgs e)
         {
-            if (checIntegrarQrBeltaro.Checked)
+            if (checkIntegrarQrBeltaro.Checked)
             {
                 txtPagarMe.Enabled = true;
             }

@@ -20,7 +20,7 @@ namespace CustomInstallWizard
     {
         private string _path;
         private readonly string _configFilePath;
-        private readonly string _appServicePah = string.Empty;
+        private readonly string _appServicePath = string.Empty;
         private string _version;
         private string _userService = string.Empty;
         private string _pwService = string.Empty;
@@ -41,7 +41,7 @@ namespace CustomInstallWizard
         private ComboBox cbServer;
         private Label lblVersao;
         private Label label7;
-        private CheckBox checlTrusted_Connection;
+        private CheckBox checkTrusted_Connection;
         private CheckBox checkUserService;
         private Label label9;
         private TextBox txtProvider;
@@ -59,7 +59,7 @@ namespace CustomInstallWizard
             this.InitializeComponent();
         }
 
-        public ConfigInstallForm(string path, string appCustomConfigPath, string version, string appServicePah)
+        public ConfigInstallForm(string path, string appCustomConfigPath, string version, string appServicePath)
         {
             this.InitializeComponent();
             this.TopMost = true;
@@ -68,10 +68,10 @@ namespace CustomInstallWizard
             this._version = version;
             // The service path and the service user fields stay empty when the parameterless
             // constructor is used.
-            this._appServicePah = appServicePah;
+            this._appServicePath = appServicePath;
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void ConfigInstallForm_Load(object sender, EventArgs e)
         {
             this.LoadForm();
         }
@@ -89,14 +89,14 @@ namespace CustomInstallWizard
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void button1_Click(object sender, EventArgs e)
+        private void TestConnection_Click(object sender, EventArgs e)
         {
             try
             {
                 AppSetting appSetting = new AppSetting();
                 string connectionString = string.Empty;
 
-                if (this.checlTrusted_Connection.Checked)
+                if (this.checkTrusted_Connection.Checked)
                 {
                     // Keep this string identical to the one built in ConfigureAppSetting, so a
                     // successful test matches what gets saved. The boolean renders as "True".
@@ -104,7 +104,7 @@ namespace CustomInstallWizard
                                        $"Initial Catalog={this.txtDataBase.Text}; " +
                                        "Application Name=BeltaroErpReceptorApi; " +
                                        $"Timeout={this.txtTimeOut.Text}; " +
-                                       $"Trusted_Connection={this.checlTrusted_Connection.Checked}";
+                                       $"Trusted_Connection={this.checkTrusted_Connection.Checked}";
                 }
                 else
                 {
@@ -139,17 +139,17 @@ namespace CustomInstallWizard
                     status.Show();
                     // The install runs on a pool thread so the status form stays responsive. The
                     // wizard closes only if the install reports success.
-                    bool result2;
+                    bool serviceInstalled;
                     try
                     {
-                        result2 = await Task.Run(() => ServiceInstallerHelper.InstallService("BeltaroErpReceptorApiService", this._appServicePah, this._userService, this._pwService));
+                        serviceInstalled = await Task.Run(() => ServiceInstallerHelper.InstallService("BeltaroErpReceptorApiService", this._appServicePath, this._userService, this._pwService));
                     }
                     finally
                     {
                         status.Close();
                     }
 
-                    if (result2)
+                    if (serviceInstalled)
                     {
                         this.Close();
                     }
@@ -167,7 +167,7 @@ namespace CustomInstallWizard
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void checkBox2_CheckedChanged(object sender, EventArgs e)
+        private void checkUserService_CheckedChanged(object sender, EventArgs e)
         {
             using var userServiceForm = new ConfigUserServiceForm();
 
@@ -194,11 +194,11 @@ namespace CustomInstallWizard
             }
         }
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void checkTrusted_Connection_CheckedChanged(object sender, EventArgs e)
         {
             // The fields are cleared, not just disabled. Unticking again does not bring back
             // credentials loaded from the settings.
-            if (this.checlTrusted_Connection.Checked)
+            if (this.checkTrusted_Connection.Checked)
             {
                 this.txtUser.Text = string.Empty;
                 this.txtPassWord.Text = string.Empty;
@@ -224,7 +224,7 @@ namespace CustomInstallWizard
                     return false;
                 }
 
-                if (this.checlTrusted_Connection.Checked)
+                if (this.checkTrusted_Connection.Checked)
                 {
                     // The integrated-security form leaves out Uid and pwd. The other form carries
                     // the typed credentials. Both must stay parseable by
@@ -233,7 +233,7 @@ namespace CustomInstallWizard
                                        $"Initial Catalog={this.txtDataBase.Text}; " +
                                        "Application Name=BeltaroErpReceptorApi; " +
                                        $"Timeout={this.txtTimeOut.Text}; " +
-                                       $"Trusted_Connection={this.checlTrusted_Connection.Checked}";
+                                       $"Trusted_Connection={this.checkTrusted_Connection.Checked}";
                 }
                 else
                 {
@@ -269,18 +269,18 @@ namespace CustomInstallWizard
                 // The token field holds the credential without its scheme. Four endpoints get it
                 // as "Basic <token>"; the line after the endpoint block stores it bare. For
                 // example "abc" is saved as "Basic abc" four times and as "abc" once.
-                var tokenDownloadRelatorio = "Basic " + this.txtToken.Text;
+                var tokenBasic = "Basic " + this.txtToken.Text;
 
-                config.AppSettings.TokenDownloadRelatorio = tokenDownloadRelatorio;
+                config.AppSettings.TokenDownloadRelatorio = tokenBasic;
                 config.AppSettings.EndPointDownloadRelatorio = "https://app.equals.com.br/api/retornos/download";
 
-                config.AppSettings.TokenExcluirRelatorio = tokenDownloadRelatorio;
+                config.AppSettings.TokenExcluirRelatorio = tokenBasic;
                 config.AppSettings.EndPointExcluirRelatorio = "https://app.equals.com.br/api/retornos";
 
-                config.AppSettings.TokenSolicitarRelatorio = tokenDownloadRelatorio;
+                config.AppSettings.TokenSolicitarRelatorio = tokenBasic;
                 config.AppSettings.EndPointSolicitarRelatorio = "https://app.equals.com.br/api/retornos/geracao";
 
-                config.AppSettings.TokenStatusRelatorio = tokenDownloadRelatorio;
+                config.AppSettings.TokenStatusRelatorio = tokenBasic;
                 config.AppSettings.EndPointStatusRelatorio = "https://app.equals.com.br/api/retornos";
 
                 config.AppSettings.TokenSolicitarRelatorioNovo = this.txtToken.Text;
@@ -335,7 +335,7 @@ namespace CustomInstallWizard
 
                     if (!string.IsNullOrEmpty(this._configFilePath))
                     {
-                        this.WriteConfigurarionForm(this._configFilePath, this._path, this.IsInstall, this._version);
+                        this.WriteConfigurationForm(this._configFilePath, this._path, this.IsInstall, this._version);
                     }
 
                     return true;
@@ -367,7 +367,7 @@ namespace CustomInstallWizard
             }
         }
 
-        private void WriteConfigurarionForm(string arquivo, string urlPath, bool isInstall, string version)
+        private void WriteConfigurationForm(string arquivo, string urlPath, bool isInstall, string version)
         {
             try
             {
@@ -435,7 +435,7 @@ namespace CustomInstallWizard
             }
         }
 
-        private void ReadConfigurarionForm(string arquivo, out string urlPath, out bool isInstall, out string version)
+        private void ReadConfigurationForm(string arquivo, out string urlPath, out bool isInstall, out string version)
         {
             try
             {
@@ -528,7 +528,7 @@ namespace CustomInstallWizard
                         // The timeout is read back from the builder's ConnectTimeout, which the
                         // "Timeout" keyword sets.
                         this.txtTimeOut.Text = conexao.ConnectTimeout.ToString();
-                        this.checlTrusted_Connection.Checked = conexao.IntegratedSecurity;
+                        this.checkTrusted_Connection.Checked = conexao.IntegratedSecurity;
                     }
                     else
                     {
@@ -602,7 +602,7 @@ namespace CustomInstallWizard
             this.cbServer.SelectedIndex = 3;
 
             this.GetConfig(setting);
-            this.ReadConfigurarionForm(AppConfigPath, out _, out _, out var version);
+            this.ReadConfigurationForm(AppConfigPath, out _, out _, out var version);
             // A version given to the constructor wins. Otherwise the one recorded in
             // AppCustomPath.config next to the executable is shown.
             this.lblVersao.Text = string.IsNullOrEmpty(this._version) ? version.Trim() : this._version;
@@ -640,7 +640,7 @@ namespace CustomInstallWizard
             this.txtTimeOut = new TextBox();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.lblVersao = new System.Windows.Forms.Label();
-            this.checlTrusted_Connection = new System.Windows.Forms.CheckBox();
+            this.checkTrusted_Connection = new System.Windows.Forms.CheckBox();
             this.label7 = new System.Windows.Forms.Label();
             this.TestConnection = new System.Windows.Forms.Button();
             this.btnSalvar = new System.Windows.Forms.Button();
@@ -756,16 +756,16 @@ namespace CustomInstallWizard
             this.lblVersao.TabIndex = 6;
             this.lblVersao.Text = ".";
             // 
-            // checlTrusted_Connection
+            // checkTrusted_Connection
             // 
-            this.checlTrusted_Connection.AutoSize = true;
-            this.checlTrusted_Connection.Location = new System.Drawing.Point(365, 62);
-            this.checlTrusted_Connection.Name = "checlTrusted_Connection";
-            this.checlTrusted_Connection.Size = new System.Drawing.Size(122, 17);
-            this.checlTrusted_Connection.TabIndex = 2;
-            this.checlTrusted_Connection.Text = "Trusted_Connection";
-            this.checlTrusted_Connection.UseVisualStyleBackColor = true;
-            this.checlTrusted_Connection.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.checkTrusted_Connection.AutoSize = true;
+            this.checkTrusted_Connection.Location = new System.Drawing.Point(365, 62);
+            this.checkTrusted_Connection.Name = "checkTrusted_Connection";
+            this.checkTrusted_Connection.Size = new System.Drawing.Size(122, 17);
+            this.checkTrusted_Connection.TabIndex = 2;
+            this.checkTrusted_Connection.Text = "Trusted_Connection";
+            this.checkTrusted_Connection.UseVisualStyleBackColor = true;
+            this.checkTrusted_Connection.CheckedChanged += new System.EventHandler(this.checkTrusted_Connection_CheckedChanged);
             // 
             // label7
             // 
@@ -784,7 +784,7 @@ namespace CustomInstallWizard
             this.TestConnection.TabIndex = 7;
             this.TestConnection.Text = "Testar Conexão";
             this.TestConnection.UseVisualStyleBackColor = true;
-            this.TestConnection.Click += new System.EventHandler(this.button1_Click);
+            this.TestConnection.Click += new System.EventHandler(this.TestConnection_Click);
             // 
             // btnSalvar
             // 
@@ -814,7 +814,7 @@ namespace CustomInstallWizard
             this.checkUserService.TabIndex = 6;
             this.checkUserService.Text = "Instalar com usuário de serviço ";
             this.checkUserService.UseVisualStyleBackColor = true;
-            this.checkUserService.CheckedChanged += new System.EventHandler(this.checkBox2_CheckedChanged);
+            this.checkUserService.CheckedChanged += new System.EventHandler(this.checkUserService_CheckedChanged);
             // 
             // label9
             // 
@@ -872,7 +872,7 @@ namespace CustomInstallWizard
             this.ClientSize = new System.Drawing.Size(664, 262);
             this.Controls.Add(this.label9);
             this.Controls.Add(this.txtProvider);
-            this.Controls.Add(this.checlTrusted_Connection);
+            this.Controls.Add(this.checkTrusted_Connection);
             this.Controls.Add(this.TestConnection);
             this.Controls.Add(this.cbServer);
             this.Controls.Add(this.btnSalvar);
@@ -890,7 +890,7 @@ namespace CustomInstallWizard
             this.Name = "ConfigInstallForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Configurar Instalador";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.ConfigInstallForm_Load);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.ResumeLayout(false);
