@@ -62,7 +62,7 @@ public static class Program
 
                 services.AddSingleton<ICtbChequeCartaoEnviadoCabecalhoRepository, CtbChequeCartaoEnviadoCabecalhoRepository>();
                 services.AddSingleton<ICtbChequeCartaoEqualsLogRepository, CtbChequeCartaoEqualsLogRepository>();
-                services.AddSingleton<IEqualsEventosLog, EqualsEventosLogRepository>();
+                services.AddSingleton<IEqualsEventosLogRepository, EqualsEventosLogRepository>();
                 services.AddSingleton<IFilialRepository, FilialRepository>();
                 services.AddSingleton<IStoredProcedureRepository, StoredProcedureRepository>();
                 services.AddSingleton<ICtbControleRelatorioEqualsRepository, CtbControleRelatorioEqualsRepository>();

@@ -46,8 +46,8 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                AND ERRO LIKE '%Subida da versão 1.9.2%' ";
             using (var connection = _connectionFactory.Connection())
             {
-                var di = await connection.QueryAsync<CtbChequeCartaoEqualsLog>(sql);
-                return di.FirstOrDefault();
+                var logs = await connection.QueryAsync<CtbChequeCartaoEqualsLog>(sql);
+                return logs.FirstOrDefault();
             }
         }
         public async Task Inserir(CtbChequeCartaoEqualsLog log)

@@ -237,18 +237,8 @@ namespace Beltaro.Erp.Equals.Domain.Repository
             {
                 for (int i = 0; i < values.Length; i++)
                 {
-                    object value = props[i].GetValue(registro);
-                    // Both branches store the same value; a null reaching Rows.Add is stored as
-                    // DBNull.
-                    if (value != null)
-                    {
-                        values[i] = value;
-                    }
-                    else
-                    {
-                        values[i] = null;
-                    }
-
+                    // A null reaching Rows.Add is stored as DBNull.
+                    values[i] = props[i].GetValue(registro);
                 }
                 dt.Rows.Add(values);
             }
@@ -273,16 +263,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
             {
                 for (int i = 0; i < values.Length; i++)
                 {
-                    object value = props[i].GetValue(registro);
-                    if (value != null)
-                    {
-                        values[i] = value;
-                    }
-                    else
-                    {
-                        values[i] = null;
-                    }
-
+                    values[i] = props[i].GetValue(registro);
                 }
                 // Values are converted to their string form when added, so decimals and dates
                 // reach the server as text and depend on the current culture's formatting.

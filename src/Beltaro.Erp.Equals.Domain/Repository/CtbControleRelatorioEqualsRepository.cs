@@ -12,12 +12,12 @@ namespace Beltaro.Erp.Equals.Domain.Repository
     /// </summary>
     public class CtbControleRelatorioEqualsRepository : ICtbControleRelatorioEqualsRepository
     {
-        IConnectionFactory conn;
+        IConnectionFactory _connectionFactory;
         readonly string _baseQuery = "";
         readonly string _baseQueryCompativel = "";
         public CtbControleRelatorioEqualsRepository(IConnectionFactory connectionFactory)
         {
-            conn = connectionFactory;
+            _connectionFactory = connectionFactory;
 
             // Ends in an open WHERE clause, so every suffix appended by GetList must start with
             // AND.
@@ -61,7 +61,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                 WHERE 
                                     ID_CONTROLE_RELATORIO = @IdControleRelatorio";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteScalarAsync(command, relatorioEqualsEO);
         }
 
@@ -79,7 +79,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                 WHERE 
                                     ID_CONTROLE_RELATORIO = @IdControleRelatorio";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteScalarAsync(command, relatorioEqualsEO);
         }
 
@@ -120,14 +120,14 @@ namespace Beltaro.Erp.Equals.Domain.Repository
         /// </summary>
         private async Task<List<RelatorioEqualsEO>> GetList(string sqlCommand)
         {
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             return (await connection.QueryAsync<RelatorioEqualsEO>(_baseQuery + sqlCommand)).ToList();
 
         }
 
         private async Task<List<RelatorioEqualsEO>> GetListCompativel(string sqlCommand)
         {
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             return (await connection.QueryAsync<RelatorioEqualsEO>(_baseQueryCompativel + sqlCommand)).ToList();
 
         }
@@ -142,7 +142,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                 WHERE 
                                     ID_CONTROLE_RELATORIO = @IdControleRelatorio";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteScalarAsync(command, relatorioEqualsEO);
         }
 
@@ -161,7 +161,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
 									AND
                                     DATEDIFF(day, DATA_CRIACAO, GETDATE()) > @qtdeDias";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteScalarAsync(command, new { qtdeDias = qtdeDias });
         }
 
@@ -178,7 +178,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                   AND COLUMN_NAME = 'QUANTIDADE_TENTATIVAS' ";
 
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             return (await connection.QueryAsync<bool>(sqlCommand)).FirstOrDefault();
         }
         public async Task<bool> VerificaCampoDataCriacao()
@@ -189,7 +189,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                   AND COLUMN_NAME = 'DATA_CRIACAO' ";
 
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             return (await connection.QueryAsync<bool>(sqlCommand)).FirstOrDefault();
         }
     }

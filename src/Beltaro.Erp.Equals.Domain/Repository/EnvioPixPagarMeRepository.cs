@@ -13,10 +13,10 @@ namespace Beltaro.Erp.Equals.Domain.Repository
     /// </summary>
     public class EnvioPixPagarMeRepository : IEnvioPixPagarMeRepository
     {
-        IConnectionFactory conn;
+        IConnectionFactory _connectionFactory;
         public EnvioPixPagarMeRepository(IConnectionFactory connectionFactory, IConfiguration configuration)
         {
-            conn = connectionFactory;
+            _connectionFactory = connectionFactory;
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                 WHERE 
                                     ID_QR_BELTARO = @idQrBeltaro  ";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteAsync(command, new
             {
                 idQrBeltaro = idQrBeltaro,
@@ -57,7 +57,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                 WHERE 
                                     ID_QR_BELTARO = @idQrBeltaro  ";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteAsync(command, new
             {
                 idQrBeltaro = idQrBeltaro,
@@ -80,7 +80,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                 WHERE 
                                     ID_QR_BELTARO = @idQrBeltaro  ";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteAsync(command, new
             {
                 idQrBeltaro = idQrBeltaro,
@@ -103,7 +103,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                 WHERE 
                                     ID_QR_BELTARO = @idQrBeltaro  ";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteAsync(command, new
             {
                 idQrBeltaro = idQrBeltaro,
@@ -127,7 +127,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
 
             string sqlCommand = "dbo.LX_GERAR_PIX_PAGARME";
 
-            using var connection = conn.Connection();
+            using var connection = _connectionFactory.Connection();
             await connection.ExecuteAsync(sqlCommand, parameters, commandType: CommandType.StoredProcedure);
             
             return Convert.ToBoolean(parameters.Get<dynamic>("@EXECUCAO"));
@@ -162,7 +162,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                 ORDER BY 
                                     a.COD_FILIAL, c.DATA_EMISSAO  ";
             
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             // The GROUP BY returns one row per branch and date. The inner joins drop branches that
             // are missing from LOJAS_VAREJO.
             return (await connection.QueryAsync<ExtratorEO>(command, new
@@ -175,7 +175,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
         {
             string command = @"  SELECT ID_QR_BELTARO FROM CTB_QR_BELTARO_ENVIADO WHERE STATUS_ENVIO = 1  ";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             return (await connection.QueryAsync<long>(command)).ToList();
         }
         public async Task<CtbQrBeltaroEnviado> ObterQrBeltaro(long idQrBeltaro)
@@ -202,7 +202,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                FROM dbo.CTB_QR_BELTARO_ENVIADO
                                WHERE ID_QR_BELTARO = @idQrBeltaro  ";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             // Columns are not aliased, so mapping depends on the entity's property names matching
             // them. Returns null when the id does not exist.
             return (await connection.QueryAsync<CtbQrBeltaroEnviado>(command, new
@@ -238,7 +238,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                FROM dbo.CTB_QR_BELTARO_ENVIADO_CONSUMIDOR
                                WHERE ID_QR_BELTARO = @idQrBeltaro  ";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             // Returns only the first consumer row, or null if there is none.
             return (await connection.QueryAsync<CtbQrBeltaroEnviadoConsumidor>(command, new
             {
@@ -257,7 +257,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                FROM dbo.CTB_QR_BELTARO_ENVIADO_ITENS
                                WHERE ID_QR_BELTARO = @idQrBeltaro  ";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             // Returns an empty list when the request has no items.
             return (await connection.QueryAsync<CtbQrBeltaroEnviadoItens>(command, new
             {
@@ -278,7 +278,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                FROM dbo.CTB_QR_BELTARO_ENVIADO_PAGAMENTO
                                WHERE ID_QR_BELTARO = @idQrBeltaro  ";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             // Returns the first payment row, or null if there is none.
             return (await connection.QueryAsync<CtbQrBeltaroEnviadoPagamento>(command, new
             {

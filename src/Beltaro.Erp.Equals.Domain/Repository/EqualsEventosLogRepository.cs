@@ -10,12 +10,12 @@ namespace Beltaro.Erp.Equals.Domain.Repository
     /// <summary>
     /// Keeps one timestamp row per event type for recurring jobs.
     /// </summary>
-    public class EqualsEventosLogRepository : IEqualsEventosLog
+    public class EqualsEventosLogRepository : IEqualsEventosLogRepository
     {
-        IConnectionFactory conn;
+        IConnectionFactory _connectionFactory;
         public EqualsEventosLogRepository(IConnectionFactory connectionFactory, Microsoft.Extensions.Configuration.IConfiguration configuration)
         {
-            conn = connectionFactory;
+            _connectionFactory = connectionFactory;
         }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
             string command = @"  INSERT INTO EQUALS_EVENTOS_LOG (TIPO, DATA_LOG)
                                     VALUES (@Tipo, @DataLog)";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteAsync(command, evento);
         }
 
@@ -44,7 +44,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
                                 WHERE 
                                     TIPO = @Tipo";
             
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             // Returns null when no row exists for the type, which callers can use to decide to
             // call Inserir.
             return await connection.QueryFirstOrDefaultAsync<EqualsEventosLog>(command,new { tipo = tipo });
@@ -57,7 +57,7 @@ namespace Beltaro.Erp.Equals.Domain.Repository
             string command = @"  UPDATE EQUALS_EVENTOS_LOG SET DATA_LOG = @DataLog
                                     WHERE ID = @Id AND TIPO = @Tipo";
 
-            using IDbConnection connection = conn.Connection();
+            using IDbConnection connection = _connectionFactory.Connection();
             await connection.ExecuteAsync(command, evento);
         }
     }

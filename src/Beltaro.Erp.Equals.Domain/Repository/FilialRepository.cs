@@ -9,20 +9,18 @@ namespace Beltaro.Erp.Equals.Domain.Repository
 	public class FilialRepository(IConnectionFactory connectionFactory, IConfiguration configuration) : IFilialRepository
 	{
 		private readonly IConnectionFactory connectionFactory = connectionFactory;
-		private readonly IConfiguration _confguration = configuration;
+		private readonly IConfiguration _configuration = configuration;
 
 		public async Task<List<FilialEO>> ObterFilialExtracao(DateTime dataFinal)
 		{
 			// The lookback defaults to 1 day when the setting is absent or empty; e.g. dataFinal
 			// 10th with 3 gives dataInicial 7th.
-			var diaMovimentoFilial = _confguration.GetValue<int?>("AppSettings:DiaMovimentoFilial") ?? 1;
+			var diaMovimentoFilial = _configuration.GetValue<int?>("AppSettings:DiaMovimentoFilial") ?? 1;
 			// Negating subtracts days, so a negative setting would push dataInicial after
 			// dataFinal and BETWEEN would match nothing.
 			var dataInicial = dataFinal.AddDays(diaMovimentoFilial * -1);
 
-			var resultObject = await ObterFilialExtracaoPorData(dataInicial, dataFinal);
-
-			return resultObject;
+			return await ObterFilialExtracaoPorData(dataInicial, dataFinal);
 		}
 
 		/// <summary>

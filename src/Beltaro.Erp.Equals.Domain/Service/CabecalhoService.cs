@@ -139,13 +139,11 @@ namespace Beltaro.Erp.Equals.Domain.Service
             }
 
             var recordPage = _configuration.GetValue<int?>("AppSettings:RegistroPagina") ?? 5;
-            var paginas = Math.Ceiling((decimal)Convert.ToDecimal(cabecalho.QtdeChequeCartao) / (decimal)Convert.ToDecimal(recordPage));
+            var paginas = Math.Ceiling(Convert.ToDecimal(cabecalho.QtdeChequeCartao) / Convert.ToDecimal(recordPage));
             var extratorVendasList = new List<ExtratorVendaEO>();
 
             try
             {
-                extratorVendasList = new List<ExtratorVendaEO>();
-
                 for (int conta = 1; conta <= paginas; conta++)
                 {
                     var json = await _storedProcedureRepository.LxConsultaCartoesEqualsJson(cabecalho.IdCabecalho, conta, recordPage);

@@ -27,7 +27,7 @@ namespace Beltaro.Erp.Equals.Domain.Service
         private readonly ILogger<EnvioEqualsService> _logger;
         private readonly ICtbChequeCartaoEnviadoCabecalhoRepository _ctbChequeCartaoEnviadoCabecalhoRepository;
         private readonly ICtbChequeCartaoEqualsLogRepository _ctbChequeCartaoEqualsLogRepository;
-        private readonly IEqualsEventosLog _equalsEventosLog;
+        private readonly IEqualsEventosLogRepository _equalsEventosLog;
         private readonly ICabecalhoService _cabecalhoService;
         private readonly IRestDataService _restDataService;
         private readonly IFileHandler _fileHandler;
@@ -43,7 +43,7 @@ namespace Beltaro.Erp.Equals.Domain.Service
                                       ILogger<EnvioEqualsService> logger,
                                       ICtbChequeCartaoEnviadoCabecalhoRepository ctbChequeCartaoEnviadoCabecalhoRepository,
                                       ICtbChequeCartaoEqualsLogRepository ctbChequeCartaoEqualsLogRepository,
-                                      IEqualsEventosLog equalsEventosLog,
+                                      IEqualsEventosLogRepository equalsEventosLog,
                                       ICabecalhoService cabecalhoService,
                                       IRestDataService restDataService,
                                       IFileHandler fileHandler)
@@ -339,10 +339,10 @@ namespace Beltaro.Erp.Equals.Domain.Service
                             nsu = "0000000000";
                         }
 
-                        var autorizao = vendaEO.Autorizacao.Trim();
-                        if (string.IsNullOrWhiteSpace(autorizao))
+                        var autorizacao = vendaEO.Autorizacao.Trim();
+                        if (string.IsNullOrWhiteSpace(autorizacao))
                         {
-                            autorizao = "00000";
+                            autorizacao = "00000";
                         }
 
                         // An "XX" payment with an NSU longer than 20 characters is sent as "PI".
@@ -357,9 +357,9 @@ namespace Beltaro.Erp.Equals.Domain.Service
                             NumeroUnicoErp = vendaEO.NumeroUnicoERP.TrimEnd(),
                             Localizador = vendaEO.NumeroUnicoNegocioLocalizado.TrimEnd(),
                             IdTransacao = vendaEO.IDTransacao.TrimEnd(),
-                            Autorizacao = autorizao.Length <= 10 ? autorizao : autorizao.Substring(0, 10), //Garantir para caber
+                            Autorizacao = autorizacao.Length <= 10 ? autorizacao : autorizacao.Substring(0, 10), //Garantir para caber
                             Nsu = nsu.Length <= 20 ? nsu : nsu.Substring(0, 20),//Garantir para caber
-                            Parcelas = (int)vendaEO.Parcelas,
+                            Parcelas = vendaEO.Parcelas,
                             IdAdquirente = (vendaEO.IDAdquirente.TrimEnd()) == "0" ? 99 : Convert.ToInt32(vendaEO.IDAdquirente),
                             IdBandeira = Convert.ToInt32(vendaEO.IDBandeira),
                             IdFormaPagamento = formaPagamento,
@@ -381,12 +381,12 @@ namespace Beltaro.Erp.Equals.Domain.Service
                                 }
                                 else
                                 {
-                                    venda.NumeroPedido = autorizao.Length <= 128 ? autorizao : autorizao.Substring(0, 128);//Garantir para caber
+                                    venda.NumeroPedido = autorizacao.Length <= 128 ? autorizacao : autorizacao.Substring(0, 128);//Garantir para caber
                                 }
                             }
                             else
                             {
-                                venda.NumeroPedido = autorizao.Length <= 128 ? autorizao : autorizao.Substring(0, 128);//Garantir para caber
+                                venda.NumeroPedido = autorizacao.Length <= 128 ? autorizacao : autorizacao.Substring(0, 128);//Garantir para caber
                             }
                         }
                         else
@@ -528,10 +528,10 @@ namespace Beltaro.Erp.Equals.Domain.Service
         {
             // Pages are 1-based. With 100 per page and 250 sales, page 1 starts at 0 and takes
             // 100, and page 3 starts at 200 and takes 50. The second GetRange argument is a count,
-            // not an end index, so here "fim" is how many items to take.
+            // not an end index.
             var inicio = (pagina * _transacoesRequestEquals) - _transacoesRequestEquals;
-            var fim = inicio + _transacoesRequestEquals > vendas.Count ? vendas.Count - inicio : _transacoesRequestEquals;
-            return vendas.GetRange(inicio, fim);
+            var quantidade = inicio + _transacoesRequestEquals > vendas.Count ? vendas.Count - inicio : _transacoesRequestEquals;
+            return vendas.GetRange(inicio, quantidade);
         }
 
 

@@ -198,11 +198,6 @@ public class EnvioPixPagarMeService : IEnvioPixPagarMeService
 
                                         _logger.LogInformation("Venda enviada: {Time}, retorno da Id cadastrado: {Returned}", DateTime.Now.ToString("dd/MM/yyyy"), jsonDeserialized?.id);
                                     }
-                                    // Clearing the reference has no effect on the next iteration,
-                                    // because the variable is redeclared each time through the
-                                    // loop.
-                                    jsonDeserialized = null;
-
                                     // This pause spaces out successive gateway posts. Its length
                                     // comes from AppSettings:MilisengundosEspera, which defaults
                                     // to 1000 ms.

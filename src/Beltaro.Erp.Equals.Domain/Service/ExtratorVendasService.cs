@@ -20,7 +20,7 @@ namespace Beltaro.Erp.Equals.Domain.Service
 		private ICabecalhoService cabecalhoService;
 		private ICtbChequeCartaoEnviadoCabecalhoRepository ctbChequeCartaoEnviadoCabecalhoRepository;
 		private ICtbChequeCartaoEqualsLogRepository ctbChequeCartaoEqualsLogRepository;
-		private IEqualsEventosLog equalsEventosLog;
+		private IEqualsEventosLogRepository equalsEventosLog;
 		private IFilialRepository filialRepository;
 		private IParametroRepository parametroRepository;
 		private readonly double _diasMaximosIntegracao;
@@ -30,7 +30,7 @@ namespace Beltaro.Erp.Equals.Domain.Service
 				ICabecalhoService cabecalhoService,
 				ICtbChequeCartaoEnviadoCabecalhoRepository ctbChequeCartaoEnviadoCabecalhoRepository,
 				ICtbChequeCartaoEqualsLogRepository ctbChequeCartaoEqualsLogRepository,
-				IEqualsEventosLog equalsEventosLog,
+				IEqualsEventosLogRepository equalsEventosLog,
 				IFilialRepository filialRepository,
 				IParametroRepository parametroRepository)
 		{

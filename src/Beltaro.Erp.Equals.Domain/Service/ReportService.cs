@@ -23,7 +23,7 @@ namespace Beltaro.Erp.Equals.Domain.Service
         private readonly ICtbControleRelatorioEqualsGeracaoRepository _ctbControleRelatorioEqualsGeracaoRepository;
         private readonly ICtbChequeCartaoEqualsLogRepository _ctbChequeCartaoEqualsLogRepository;
         private readonly IParametroRepository _parametroRepository;
-        private readonly IEqualsEventosLog _equalsEventosLog;
+        private readonly IEqualsEventosLogRepository _equalsEventosLog;
         private readonly IRestDataService _restDataService;
 
         private readonly int _tentativasEnvioRelatorio;
@@ -41,7 +41,7 @@ namespace Beltaro.Erp.Equals.Domain.Service
                              ICtbControleRelatorioEqualsGeracaoRepository ctbControleRelatorioEqualsGeracaoRepository,
                              ICtbChequeCartaoEqualsLogRepository ctbChequeCartaoEqualsLogRepository,
                              IParametroRepository parametroRepository,
-                             IEqualsEventosLog equalsEventosLog,
+                             IEqualsEventosLogRepository equalsEventosLog,
                              IRestDataService restDataService)
         {
             _logger = logger;

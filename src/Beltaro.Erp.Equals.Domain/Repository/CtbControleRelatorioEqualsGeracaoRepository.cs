@@ -1,7 +1,8 @@
 using Dapper;
 using Beltaro.Erp.Equals.Domain.Abstraction.ConnectionFactory;
+using Beltaro.Erp.Equals.Domain.Abstraction.Repository;
 
-namespace Beltaro.Erp.Equals.Domain.Abstraction.Repository
+namespace Beltaro.Erp.Equals.Domain.Repository
 {
     public class CtbControleRelatorioEqualsGeracaoRepository : ICtbControleRelatorioEqualsGeracaoRepository
     {

@@ -2,7 +2,7 @@ using Beltaro.Erp.Equals.Entity.Model;
 
 namespace Beltaro.Erp.Equals.Domain.Abstraction.Repository
 {
-    public interface IEqualsEventosLog
+    public interface IEqualsEventosLogRepository
     {
         Task Inserir(EqualsEventosLog evento);
         Task<EqualsEventosLog> SelectEvento(string tipo);
