@@ -41,7 +41,7 @@ namespace Beltaro.Erp.Receptor.Vendas.Api.Controllers
 
             var idGeracao = new
             {
-                id = Convert.ToInt64(0)
+                id = 0L
             };
 
             RelatorioEquals objRelatorioEquals;
@@ -127,9 +127,9 @@ namespace Beltaro.Erp.Receptor.Vendas.Api.Controllers
 
                 var result = await response.Content.ReadAsStringAsync();
 
-                RetornoEqualsEstabelecimentos strRetornoEstabelecimentos = JsonConvert.DeserializeObject<RetornoEqualsEstabelecimentos>(result);
+                RetornoEqualsEstabelecimentos objRetornoEstabelecimentos = JsonConvert.DeserializeObject<RetornoEqualsEstabelecimentos>(result);
 
-                return new ObjectResult(strRetornoEstabelecimentos);
+                return new ObjectResult(objRetornoEstabelecimentos);
             }
             catch (Exception ex)
             {

@@ -14,7 +14,7 @@ namespace Beltaro.Erp.Receptor.Vendas.Infrastructure.Data
     public class DataAccess : IDataAccess
     {
         //*---------------Declaração de Variaveis Globais--------------*//
-        string? currentConection;
+        string? currentProvider;
         string? stringConnection;
         private SqlConnection? sqlConnection;
         private SqlTransaction? sqlTransaction;
@@ -27,8 +27,8 @@ namespace Beltaro.Erp.Receptor.Vendas.Infrastructure.Data
             // The provider name picks the connection string key. For example, a CURRENT_PROVIDER
             // of "SQL" reads "ConectionStrings:SQL_DATABASE", so the section name must be spelled
             // exactly that way in configuration.
-            currentConection = configuration_.GetSection("AppSettings:CURRENT_PROVIDER").Value;
-            stringConnection = configuration_.GetSection("ConectionStrings:"+currentConection+"_DATABASE").Value;
+            currentProvider = configuration_.GetSection("AppSettings:CURRENT_PROVIDER").Value;
+            stringConnection = configuration_.GetSection("ConectionStrings:"+currentProvider+"_DATABASE").Value;
         }
 
         /// <summary>
