@@ -237,7 +237,7 @@ namespace CustomFormInstaller
                 // empty file still produce a complete configuration.
                 AppConfigurations configJson = appInstall.GetAppConfigurations() ?? new AppConfigurations();
 
-                #region AppSetings
+                #region AppSettings
                 if (configJson.AppSettings == null)
                 {
                     configJson.AppSettings = new Model.AppSettings();
@@ -680,13 +680,13 @@ namespace CustomFormInstaller
             try
             {
                 AppConfigurations configJson = appSetting.GetAppConfigurations() ?? new AppConfigurations();
-                Model.AppSettings appSetings = configJson.AppSettings;
+                Model.AppSettings appSettings = configJson.AppSettings;
 
 
-                string token = appSetings?.Token ?? string.Empty;
+                string token = appSettings?.Token ?? string.Empty;
                 // This removes the prefix added on save, so the box shows only the bare token.
                 txtToken.Text = token.Replace("Basic ", "");
-                txtPagarMe.Text = appSetings?.TokenPagarme ?? string.Empty;
+                txtPagarMe.Text = appSettings?.TokenPagarme ?? string.Empty;
 
 
                 if (configJson.ConnectionStrings != null && configJson.ConnectionStrings.MSSQLConnection != null)
